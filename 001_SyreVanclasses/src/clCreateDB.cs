@@ -64,13 +64,16 @@ namespace SyreVan.classes
         #region changeFolderSecurity
         private static void ChangeFolderSecurity(string path)
         {
-            DirectoryInfo myDirInfo = new DirectoryInfo(path);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                DirectoryInfo myDirInfo = new DirectoryInfo(path);
 
-            DirectorySecurity dSecurity = myDirInfo.GetAccessControl();
-            NTAccount everyoneNT = new SecurityIdentifier(WellKnownSidType.WorldSid, null).Translate(typeof(NTAccount)) as NTAccount;
+                DirectorySecurity dSecurity = myDirInfo.GetAccessControl();
+                NTAccount everyoneNT = new SecurityIdentifier(WellKnownSidType.WorldSid, null).Translate(typeof(NTAccount)) as NTAccount;
 
-            dSecurity.AddAccessRule(new FileSystemAccessRule(everyoneNT.ToString(), FileSystemRights.FullControl, AccessControlType.Allow));
-            myDirInfo.SetAccessControl(dSecurity);
+                dSecurity.AddAccessRule(new FileSystemAccessRule(everyoneNT.ToString(), FileSystemRights.FullControl, AccessControlType.Allow));
+                myDirInfo.SetAccessControl(dSecurity);
+            }
         }
         #endregion changeFolderSecurity
 

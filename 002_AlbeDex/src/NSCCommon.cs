@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Diagnostics;
 using OleDb = System.Data.OleDb;
+using NSCalendar;
 
 namespace AlbeDex
 {

@@ -7,17 +7,18 @@ namespace AlbeDex.Templates
     {
         #region Own Classes
         //new class to be derived and type it for static main private members to act diffrent for different derived classes
-        private static System.Type thisType;
+        private static System.Type thisType = typeof(NSCDBClass2Inherited);
         //Static functions are not inherited, so to get own we have to define them
         public static bool Delete(int id)
         {
-            // The per-type key for every static helper here is thisType, which these lines never
-            // assign, so calls reach the base with whatever it holds.
             return Delete(id, thisType);
         }
         public static bool Delete(string SqlCondition)
         {
             return Delete(SqlCondition, thisType);
+        }
+        public override void MakeEmpty()
+        {
         }
         #endregion
         #region hiding some base members to have differnet version for this class

@@ -18,17 +18,20 @@ namespace SyreVanBackup
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
-            string identity = System.Environment.UserDomainName + "\\" + System.Environment.UserName;
-            FileSystemAccessRule accessRule = new FileSystemAccessRule(identity, FileSystemRights.FullControl, AccessControlType.Allow);
-            DirectorySecurity ds = new DirectorySecurity();
-            ds.SetAccessRule(accessRule);
-            Directory.SetAccessControl(Path.GetDirectoryName(Application.ExecutablePath), ds);
-            FileSystemAccessRule ifAccessRule = new FileSystemAccessRule(identity, FileSystemRights.FullControl,
-                InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
-                PropagationFlags.InheritOnly, AccessControlType.Allow);
-            DirectorySecurity ifds = new DirectorySecurity();
-            ifds.SetAccessRule(accessRule);
-            Directory.SetAccessControl(Path.GetDirectoryName(Application.ExecutablePath), ifds);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                string identity = System.Environment.UserDomainName + "\\" + System.Environment.UserName;
+                FileSystemAccessRule accessRule = new FileSystemAccessRule(identity, FileSystemRights.FullControl, AccessControlType.Allow);
+                DirectorySecurity ds = new DirectorySecurity();
+                ds.SetAccessRule(accessRule);
+                Directory.SetAccessControl(Path.GetDirectoryName(Application.ExecutablePath), ds);
+                FileSystemAccessRule ifAccessRule = new FileSystemAccessRule(identity, FileSystemRights.FullControl,
+                    InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
+                    PropagationFlags.InheritOnly, AccessControlType.Allow);
+                DirectorySecurity ifds = new DirectorySecurity();
+                ifds.SetAccessRule(accessRule);
+                Directory.SetAccessControl(Path.GetDirectoryName(Application.ExecutablePath), ifds);
+            }
 
 
             bool silent = false;

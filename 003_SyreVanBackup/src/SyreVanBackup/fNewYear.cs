@@ -112,22 +112,25 @@ WHERE sd.name = '" + dbname.Replace("'", "''") + @"' ")
                     return;
                 }
 
-                SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                NTAccount everyoneAccount = (everyone.Translate(typeof(NTAccount)) as NTAccount);
-                string identity = everyoneAccount.ToString();
-                Application.DoEvents();
-                FileSystemAccessRule accessRule = new FileSystemAccessRule(identity, FileSystemRights.FullControl, AccessControlType.Allow);
-                DirectorySecurity ds = new DirectorySecurity();
-                ds.SetAccessRule(accessRule);
-                Directory.SetAccessControl(Path.GetDirectoryName(resPath[0]), ds);
-                Application.DoEvents();
-                FileSystemAccessRule ifAccessRule = new FileSystemAccessRule(identity, FileSystemRights.FullControl,
-                    InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
-                    PropagationFlags.InheritOnly, AccessControlType.Allow);
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                {
+                    SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+                    NTAccount everyoneAccount = (everyone.Translate(typeof(NTAccount)) as NTAccount);
+                    string identity = everyoneAccount.ToString();
+                    Application.DoEvents();
+                    FileSystemAccessRule accessRule = new FileSystemAccessRule(identity, FileSystemRights.FullControl, AccessControlType.Allow);
+                    DirectorySecurity ds = new DirectorySecurity();
+                    ds.SetAccessRule(accessRule);
+                    Directory.SetAccessControl(Path.GetDirectoryName(resPath[0]), ds);
+                    Application.DoEvents();
+                    FileSystemAccessRule ifAccessRule = new FileSystemAccessRule(identity, FileSystemRights.FullControl,
+                        InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
+                        PropagationFlags.InheritOnly, AccessControlType.Allow);
 
-                DirectorySecurity ifds = new DirectorySecurity();
-                ifds.SetAccessRule(accessRule);
-                Directory.SetAccessControl(Path.GetDirectoryName(resPath[0]), ifds);
+                    DirectorySecurity ifds = new DirectorySecurity();
+                    ifds.SetAccessRule(accessRule);
+                    Directory.SetAccessControl(Path.GetDirectoryName(resPath[0]), ifds);
+                }
                 Application.DoEvents();
 
                 string query = "CREATE DATABASE [{0}] ON ";

@@ -1,0 +1,17 @@
+#!/usr/bin/env bash
+# Builds everything and runs all tests under Mono and Xvfb.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+export MONO_IOMAP=all
+dotnet build Backend.slnx -nologo -v q
+cd tests/Backend.Tests/bin/Debug
+set +e
+xvfb-run -a -s "-screen 0 1024x768x24" mono xunit.console.exe Backend.Tests.dll -noshadow -xml results.xml
+rc=$?
+set -e
+python3 - <<'PY'
+import xml.etree.ElementTree as ET
+a = ET.parse("results.xml").getroot().find("assembly")
+print("%s passed, %s failed" % (a.get("passed"), int(a.get("failed")) + int(a.get("errors"))))
+PY
+exit $rc
