@@ -4,6 +4,12 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
 dotnet build Backend.slnx -nologo -v q
+# The SQL Server stand-in (stubs/SqlServer) on the port the tests use, with a data folder of its own.
+data=$(mktemp -d)
+mono stubs/SqlServer/bin/Debug/SqlServerStandIn.exe 14330 "$data" > "$data/server.log" 2>&1 &
+server=$!
+trap 'kill $server 2>/dev/null; rm -rf "$data"' EXIT
+sleep 1
 cd tests/Backend.Tests/bin/Debug
 set +e
 xvfb-run -a -s "-screen 0 1024x768x24" mono xunit.console.exe Backend.Tests.dll -noshadow -xml results.xml

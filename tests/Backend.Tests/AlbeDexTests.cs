@@ -167,7 +167,7 @@ namespace Backend.Tests
             string[] captions = null;
             UI.WhenShown<NSMessageBoxForm>(f =>
             {
-                captions = f.Controls.OfType<FlowLayoutPanel>().First().Controls.Cast<Control>().Select(b => b.Text).ToArray();
+                captions = f.Controls.OfType<Button>().Select(b => b.Text).ToArray();
                 ((Button)f.AcceptButton).PerformClick();
             });
             Assert.Equal(DialogResult.No, NSMessageBox.Show("?", "", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2));

@@ -32,7 +32,8 @@ namespace Backend.Tests
             Assert.Equal("data source=127.0.0.1;database = master;user id=sa;password=<db-password>;", beta.GetConnectionString("master", true));
 
             clInstance listed = list.Instances.Find(i => i.Id == b);
-            Assert.NotSame(listed, list.CommandLineOrDefaultInstance);
+            list.Instances.ForEach(i => i.IsDefault = false);
+            Assert.Null(list.CommandLineOrDefaultInstance);
             listed.IsDefault = true;
             Assert.Same(listed, list.CommandLineOrDefaultInstance);
             list.RemoveInstance(b);

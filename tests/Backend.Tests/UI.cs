@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -13,6 +15,7 @@ namespace Backend.Tests
     {
         public static void WhenShown<T>(Action<T> act) where T : Form
         {
+            texts = null;
             Timer timer = new Timer();
             timer.Interval = 100;
             timer.Tick += delegate
@@ -29,23 +32,32 @@ namespace Backend.Tests
             timer.Start();
         }
 
-        /// <summary>Collects every NSMessageBox text shown while it is set, answering each with answer.</summary>
-        public static System.Collections.Generic.List<string> AnswerMessages(DialogResult answer)
+        static Timer answering;
+        static List<string> texts;
+        static DialogResult answer;
+
+        /// <summary>From now on every NSMessageBox is answered with answer; its text goes into the list returned.</summary>
+        public static List<string> AnswerMessages(DialogResult answerWith)
         {
-            var texts = new System.Collections.Generic.List<string>();
-            Timer timer = new Timer();
-            timer.Interval = 100;
-            timer.Tick += delegate
+            answer = answerWith;
+            texts = new List<string>();
+            if (answering == null)
             {
-                foreach (Form f in Application.OpenForms)
-                    if (f is NSCalendar.NSMessageBoxForm && f.Visible && f.DialogResult == DialogResult.None)
-                    {
-                        texts.Add(System.Linq.Enumerable.First(System.Linq.Enumerable.OfType<Label>(f.Controls)).Text);
-                        f.DialogResult = answer;
-                        return;
-                    }
-            };
-            timer.Start();
+                answering = new Timer();
+                answering.Interval = 100;
+                answering.Tick += delegate
+                {
+                    if (texts == null) return;
+                    foreach (Form f in Application.OpenForms)
+                        if (f is NSCalendar.NSMessageBoxForm && f.Visible && f.DialogResult == DialogResult.None)
+                        {
+                            texts.Add(f.Controls.OfType<Label>().First().Text);
+                            f.DialogResult = answer;
+                            return;
+                        }
+                };
+                answering.Start();
+            }
             return texts;
         }
     }
