@@ -9,6 +9,10 @@ data=$(mktemp -d)
 mono stubs/SqlServer/bin/Debug/SqlServerStandIn.exe 14330 "$data" > "$data/server.log" 2>&1 &
 server=$!
 trap 'kill $server 2>/dev/null; rm -rf "$data"' EXIT
+# Integrated (Trusted_Connection) logins: Mono's client signs in with NTLM through GSSAPI
+# (Debian's gss-ntlmssp), taking the credentials from this file; the stand-in lets them in.
+echo "WORKGROUP:$(id -un):any" > "$data/ntlm-users"
+export NTLM_USER_FILE="$data/ntlm-users"
 sleep 1
 cd tests/Backend.Tests/bin/Debug
 set +e
