@@ -6,7 +6,7 @@ export MONO_IOMAP=all
 dotnet build Backend.slnx -nologo -v q
 # The SQL Server stand-in (stubs/SqlServer) on the port the tests use, with a data folder of its own.
 data=$(mktemp -d)
-mono stubs/SqlServer/bin/Debug/SqlServerStandIn.exe 14330 "$data" > "$data/server.log" 2>&1 &
+mono stubs/SqlServer/bin/Debug/SqlServerStandIn.exe 14330 "$data" > /tmp/server.log 2>&1 &
 server=$!
 trap 'kill $server 2>/dev/null; rm -rf "$data"' EXIT
 # Integrated (Trusted_Connection) logins: Mono's client signs in with NTLM through GSSAPI

@@ -190,50 +190,86 @@ namespace SqlServerStandIn
                     if (c != null) defs.Add(c);
                     continue;
                 }
-                string name = item[0].Name;
-                StringBuilder def = new StringBuilder("\"" + name.Replace("\"", "\"\"") + "\" ");
-                if (item.Count > 2 && item[1].Is("AS"))
-                {
-                    def.Append("AS (" + Translate(item.Skip(2).Where(x => !x.Is("PERSISTED")).ToList()) + ")");
-                    columns.Add(new[] { name, "nvarchar(4000)", "0", "1" });
-                    defs.Add(def.ToString());
-                    continue;
-                }
-                int k = 1;
-                string decl = item[k++].Name;
-                if (k < item.Count && item[k].IsSymbol("("))
-                {
-                    int end = Closing(item, k);
-                    decl += "(" + string.Join("", item.Skip(k + 1).Take(end - k - 1).Select(x => x.Text)) + ")";
-                    k = end + 1;
-                }
-                Column type = Column.FromDecl(name, decl);
-                bool isIdentity = name == identity;
-                def.Append(isIdentity ? "INTEGER PRIMARY KEY" : decl);
-                for (; k < item.Count; k++)
-                {
-                    Token x = item[k];
-                    if (x.Is("IDENTITY") && k + 1 < item.Count && item[k + 1].IsSymbol("(")) k = Closing(item, k + 1);
-                    else if (x.Is("NOT") && k + 1 < item.Count && item[k + 1].Is("NULL")) { def.Append(" NOT NULL"); k++; }
-                    else if (x.Is("DEFAULT"))
-                    {
-                        int end = k + 1;
-                        if (item[end].IsSymbol("(")) end = Closing(item, end);
-                        def.Append(" DEFAULT (" + Translate(item.GetRange(k + 1, end - k)) + ")");
-                        k = end;
-                    }
-                    else if (x.Is("PRIMARY") && !isIdentity) { def.Append(" PRIMARY KEY"); k++; }
-                    else if (x.Is("UNIQUE")) def.Append(" UNIQUE");
-                    else if (x.Is("COLLATE")) k++;
-                    else if (x.Is("CONSTRAINT")) k++;
-                }
-                if (type.Kind == 's') def.Append(" COLLATE NOCASE");
-                defs.Add(def.ToString());
-                columns.Add(new[] { name, decl, isIdentity ? "1" : "0", "0" });
+                string[] meta;
+                defs.Add(ColumnDefinition(item, identity, out meta));
+                columns.Add(meta);
             }
             Exec("CREATE TABLE " + table + " (" + string.Join(", ", defs) + ")");
             foreach (string[] c in columns)
                 Exec("INSERT INTO __columns VALUES (" + Sql.Quote(tableName) + ", " + Sql.Quote(c[0]) + ", " + Sql.Quote(c[1]) + ", " + c[2] + ", " + c[3] + ")");
+        }
+
+        /// <summary>One column of CREATE TABLE or ALTER TABLE ADD in SQLite's terms; meta gets its name,
+        /// T-SQL type, identity and computed flags for __columns.</summary>
+        string ColumnDefinition(List<Token> item, string identity, out string[] meta)
+        {
+            string name = item[0].Name;
+            StringBuilder def = new StringBuilder("\"" + name.Replace("\"", "\"\"") + "\" ");
+            if (item.Count > 2 && item[1].Is("AS"))
+            {
+                def.Append("AS (" + Translate(item.Skip(2).Where(x => !x.Is("PERSISTED")).ToList()) + ")");
+                meta = new[] { name, "", "0", "1" };
+                return def.ToString();
+            }
+            int k = 1;
+            string decl = item[k++].Name;
+            if (k < item.Count && item[k].IsSymbol("("))
+            {
+                int end = Closing(item, k);
+                decl += "(" + string.Join("", item.Skip(k + 1).Take(end - k - 1).Select(x => x.Text)) + ")";
+                k = end + 1;
+            }
+            Column type = Column.FromDecl(name, decl);
+            bool isIdentity = name == identity;
+            def.Append(isIdentity ? "INTEGER PRIMARY KEY" : SqliteDecl(decl));
+            for (; k < item.Count; k++)
+            {
+                Token x = item[k];
+                if (x.Is("IDENTITY") && k + 1 < item.Count && item[k + 1].IsSymbol("(")) k = Closing(item, k + 1);
+                else if (x.Is("NOT") && k + 1 < item.Count && item[k + 1].Is("NULL")) { def.Append(" NOT NULL"); k++; }
+                else if (x.Is("DEFAULT"))
+                {
+                    int end = k + 1;
+                    if (item[end].IsSymbol("(")) end = Closing(item, end);
+                    def.Append(" DEFAULT (" + Translate(item.GetRange(k + 1, end - k)) + ")");
+                    k = end;
+                }
+                else if (x.Is("PRIMARY") && !isIdentity) { def.Append(" PRIMARY KEY"); k++; }
+                else if (x.Is("UNIQUE")) def.Append(" UNIQUE");
+                else if (x.Is("COLLATE")) k++;
+                else if (x.Is("CONSTRAINT")) k++;
+            }
+            if (type.Kind == 's') def.Append(" COLLATE NOCASE");
+            meta = new[] { name, decl, isIdentity ? "1" : "0", "0" };
+            return def.ToString();
+        }
+
+        /// <summary>A declared type as SQLite takes it: no spaces, no (max).</summary>
+        static string SqliteDecl(string decl)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(decl.Replace(" ", ""), @"\(max\)", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        }
+
+        /// <summary>Gives a column a default: SQLite cannot alter one, so its table's definition is rewritten.</summary>
+        void SetDefault(string table, string column, List<Token> value)
+        {
+            string sql = Scalar("SELECT sql FROM sqlite_master WHERE type = 'table' AND name = " + Sql.Quote(table) + " COLLATE NOCASE") as string;
+            if (sql == null) throw new SqlError(4902, "Cannot find the object \"" + table + "\" because it does not exist or you do not have permissions.");
+            string decl = Scalar("SELECT decl FROM __columns WHERE tbl = " + Sql.Quote(table) + " AND col = " + Sql.Quote(column)) as string ?? "";
+            System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(sql, "\"" + System.Text.RegularExpressions.Regex.Escape(column) + "\" (INTEGER PRIMARY KEY|" + System.Text.RegularExpressions.Regex.Escape(SqliteDecl(decl)) + ")", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            if (!m.Success) throw new SqlError(1752, "Column '" + column + "' in table '" + table + "' is invalid for creating a default constraint.");
+            sql = sql.Insert(m.Index + m.Length, " DEFAULT (" + Translate(value) + ")");
+            long version = Convert.ToInt64(Scalar("PRAGMA schema_version"));
+            Exec("PRAGMA writable_schema = ON");
+            try
+            {
+                Exec("UPDATE sqlite_master SET sql = " + Sql.Quote(sql) + " WHERE type = 'table' AND name = " + Sql.Quote(table) + " COLLATE NOCASE");
+                Exec("PRAGMA schema_version = " + (version + 1));
+            }
+            finally
+            {
+                Exec("PRAGMA writable_schema = OFF");
+            }
         }
 
         static bool IsConstraint(List<Token> item)
@@ -290,21 +326,26 @@ namespace SqlServerStandIn
             int add = t.FindIndex(x => x.Is("ADD"));
             if (add < 0) return;
             List<Token> rest = t.Skip(add + 1).ToList();
+            int k = rest.Count > 0 && rest[0].Is("CONSTRAINT") ? 2 : 0;
+            if (rest.Count > k && rest[k].Is("DEFAULT"))
+            {
+                int forAt = rest.FindLastIndex(x => x.Is("FOR"));
+                string column = rest[forAt + 1].Name;
+                SetDefault(tableName, column, rest.GetRange(k + 1, forAt - k - 1));
+                Keep(k == 2 ? rest[1].Name : "DF_" + tableName + "_" + column, "D", tableName, Sql.Join(rest));
+                return;
+            }
             if (rest.Count > 0 && IsConstraint(rest))
             {
-                int k = rest[0].Is("CONSTRAINT") ? 2 : 0;
-                if (rest[k].Is("DEFAULT"))
-                    Keep(rest[1].Name, "D", tableName, Sql.Join(rest));
-                else
-                    TableConstraint(tableName, rest, null);
+                TableConstraint(tableName, rest, null);
                 return;
             }
             foreach (List<Token> col in Arguments(rest, 0, rest.Count))
             {
                 if (col.Count < 2) continue;
-                string decl = string.Join("", col.Skip(1).TakeWhile(x => !x.Is("NULL") && !x.Is("NOT") && !x.Is("DEFAULT") && !x.Is("CONSTRAINT")).Select(x => x.Kind == TokenKind.Quoted ? x.Value : x.Text));
-                Exec("ALTER TABLE " + table + " ADD COLUMN \"" + col[0].Name + "\" " + decl + (Column.FromDecl("", decl).Kind == 's' ? " COLLATE NOCASE" : ""));
-                Exec("INSERT INTO __columns VALUES (" + Sql.Quote(tableName) + ", " + Sql.Quote(col[0].Name) + ", " + Sql.Quote(decl) + ", 0, 0)");
+                string[] meta;
+                Exec("ALTER TABLE " + table + " ADD COLUMN " + ColumnDefinition(col, null, out meta));
+                Exec("INSERT INTO __columns VALUES (" + Sql.Quote(tableName) + ", " + Sql.Quote(meta[0]) + ", " + Sql.Quote(meta[1]) + ", 0, " + meta[3] + ")");
             }
         }
 

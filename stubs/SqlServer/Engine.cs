@@ -295,10 +295,12 @@ namespace SqlServerStandIn
                         set.Rows.Add(values);
                     }
                     for (int i = 0; i < set.Columns.Count; i++)
-                        if (set.Columns[i] == null)
+                        if (set.Columns[i] == null || set.Columns[i].Decl == null)
                         {
                             object first = set.Rows.Select(v => v[i]).FirstOrDefault(v => v != null && !(v is DBNull));
+                            bool computed = set.Columns[i] != null;
                             set.Columns[i] = Column.FromValue(r.GetName(i), first);
+                            set.Columns[i].Computed = computed;
                             if (set.Columns[i].Kind == 's' && set.Rows.Any(v => v[i] is string && ((string)v[i]).Length > 4000))
                                 set.Columns[i].Size = -1;
                         }
@@ -339,7 +341,8 @@ namespace SqlServerStandIn
                         using (SqliteDataReader r = cmd.ExecuteReader())
                             if (r.Read())
                             {
-                                Column c = Column.FromDecl(name, r.GetString(0));
+                                // A computed column's type is not declared: it is taken from its values.
+                                Column c = r.GetString(0) == "" ? new Column { Name = name, Decl = null } : Column.FromDecl(name, r.GetString(0));
                                 c.Identity = r.GetInt64(1) != 0;
                                 c.Computed = r.GetInt64(2) != 0;
                                 return c;

@@ -115,7 +115,7 @@ namespace SqlServerStandIn
             while (i + 2 < t.Count && t[i + 1].IsSymbol(".")) { parts.Add(t[i + 2].Name); i += 2; }
             column = parts[parts.Count - 1];
             string table = parts[parts.Count - 2];
-            object[] a = t.Skip(i + 1).Where(x => !x.IsSymbol(",")).Take(4).Select(x => Scalar("SELECT " + Translate(new List<Token> { x }))).ToArray();
+            object[] a = t.Skip(i + 1).Where(x => !x.IsSymbol(",")).Take(4).Select(x => x.Kind == TokenKind.Variable && Vars.ContainsKey(x.Value) ? Vars[x.Value] : Scalar("SELECT " + Translate(new List<Token> { x }))).ToArray();
             long row = long.Parse(System.Text.Encoding.ASCII.GetString(((byte[])a[0]).Where(b => b != 0).ToArray()));
             object current = Scalar("SELECT \"" + column + "\" FROM \"" + table + "\" WHERE rowid = " + row);
             byte[] old = current as byte[] ?? new byte[0];

@@ -228,10 +228,11 @@ namespace SqlServerStandIn
             {
                 results = run();
             }
-            catch (SqlError e)
+            catch (Exception e)
             {
+                SqlError error = e as SqlError ?? new SqlError(50000, e.Message);
                 EnvChanges(w, database, inTransaction);
-                w.Message(true, e.Number, e.Message, e.Severity);
+                w.Message(true, error.Number, error.Message, error.Severity);
                 w.Done(done, 0x0002, 0, 0);
                 return;
             }
@@ -281,7 +282,7 @@ namespace SqlServerStandIn
                 byte status = r.Byte();
                 Column type;
                 object value = r.TypedValue(out type);
-                names.Add(name.ToLowerInvariant());
+                names.Add(name);
                 values.Add(value);
                 types.Add(type);
                 output.Add((status & 1) != 0);

@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using AlbeDex;
+using AlbeDex.Templates;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>A record class made on the Templates pattern, as a caller copies it.</summary>
+    public class UserRecord : NSCDBClassInherited
+    {
+        public int personid;
+        public string name;
+        public DateTime born;
+
+        public bool Delete()
+        {
+            return CommonDelete(personid);
+        }
+    }
+
+    /// <summary>A NSCDBClass2 record with a serialized property.</summary>
+    [NSSerializedField]
+    public class Charge : NSCDBClass2
+    {
+        public int id;
+        public string title;
+        public decimal amount;
+        public bool paid;
+        [NSSerializedField]
+        public string note;
+
+        public static void Initialize(string connectionString)
+        {
+            Initialize(typeof(Charge), connectionString, "dbCharges", "id");
+        }
+
+        public override void MakeEmpty()
+        {
+            id = 0; title = ""; amount = 0; paid = false; note = "";
+        }
+    }
+
+    public class RecordTests
+    {
+        public RecordTests()
+        {
+            NSCCommon.DontShowErrors = true;
+        }
+
+        [Fact]
+        public void L13_TemplateRecordInsertsLoadsUpdatesDeletesAndKeepsABlob()
+        {
+            string cs = Server.ConnectionString(Server.NewCompany("Records"));
+            NSCCommon.RunSqlNonQuery(cs, "CREATE TABLE dbuserstest2 (personid int IDENTITY(1,1) NOT NULL PRIMARY KEY, name nvarchar(50) NOT NULL, born datetime NOT NULL, picture image NULL)");
+            Settings.ConnectionString = cs;
+
+            UserRecord u = new UserRecord { name = "Sara", born = new DateTime(1990, 5, 6) };
+            Assert.True(u.Save());
+            Assert.True(u.personid > 0);
+
+            UserRecord loaded = new UserRecord();
+            Assert.True(loaded.Load("where name = N'sara'", false));
+            Assert.Equal(u.personid, loaded.personid);
+            Assert.Equal(new DateTime(1990, 5, 6), loaded.born);
+            loaded.name = "Sara B";
+            Assert.True(loaded.Save());
+            Assert.Equal("Sara B", loaded.LoadText("name"));
+            Assert.Equal(1, NSCCommon.RunSqlScalar(cs, "select count(*) from dbuserstest2"));
+
+            byte[] picture = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
+            NSCCommon.Errors.Clear();
+            int saved = loaded.SaveToBlob("picture", new MemoryStream(picture));
+            Assert.True(saved == 384, string.Join("\n", NSCCommon.Errors));
+            MemoryStream read = new MemoryStream();
+            loaded.LoadFromBlob("picture", read);
+            Assert.Equal(picture, read.ToArray());
+
+            Assert.True(loaded.Delete());
+            Assert.False(new UserRecord().Load("where personid = " + u.personid, false));
+        }
+
+        [Fact]
+        public void L14_RecordLoadsSavesDeletesWithEventsTransactionsAndSerializedFields()
+        {
+            string cs = Server.ConnectionString(Server.NewCompany("Charges"));
+            NSCCommon.RunSqlNonQuery(cs, "CREATE TABLE dbCharges (id int IDENTITY(1,1) PRIMARY KEY, title nvarchar(50), amount decimal(18,2), paid bit, serializedProps nvarchar(max))");
+            List<string> events = new List<string>();
+            NSCDBClass2.SetHandlers(typeof(Charge), id => events.Add("new " + id), id => events.Add("edit " + id), id => events.Add("delete " + id));
+            Charge.Initialize(cs);
+
+            foreach (string title in new[] { "rent", "water", "rent" })
+                Assert.True(new Charge { title = title, amount = 12.5m, note = "note of " + title }.Save());
+            Assert.Equal(new[] { "new 1", "new 2", "new 3" }, events);
+
+            Charge c = new Charge();
+            Assert.True(c.Load("where title = @t and amount > @a", new[] { new SqlParameter("@t", "water"), new SqlParameter("@a", 10m) }));
+            Assert.Equal(2, c.id);
+            Assert.Equal(12.5m, c.amount);
+            Assert.Equal("note of water", c.note);
+            c.paid = true;
+            c.note = "changed";
+            Assert.True(c.Save());
+            Assert.True(new Charge().Load(2) && c.paid);
+            Charge again = new Charge();
+            again.Load(2);
+            Assert.Equal("changed", again.note);
+
+            List<string> titles = new List<string>();
+            Charge many = new Charge();
+            for (bool more = many.Load("order by title", null, true); more; more = many.LoadNext())
+                titles.Add(many.title);
+            Assert.Equal(new[] { "rent", "rent", "water" }, titles);
+
+            Charge refused = new Charge { title = "refused" };
+            refused.BeforeSave += (s, e) => ((NSBeforeModifyEventArgs)e).Cancel = true;
+            Assert.False(refused.Save());
+
+            Charge inTransaction = new Charge { title = "undone" };
+            Assert.True(inTransaction.InitTransaction(IsolationLevel.ReadCommitted, null));
+            Assert.True(inTransaction.Save());
+            Assert.True(new Charge().Load(1) && inTransaction.Delete());
+            GetTransaction(inTransaction).Rollback();
+            Assert.Equal(3, NSCCommon.RunSqlScalar(cs, "select count(*) from dbCharges"));
+
+            Assert.True(NSCDBClass2.Delete(3, typeof(Charge)));
+            Assert.True(again.Delete());
+            Assert.Equal(new[] { "delete 3", "delete 2" }, events.Skip(events.Count - 2));
+            Assert.Equal(1, NSCCommon.RunSqlScalar(cs, "select count(*) from dbCharges"));
+        }
+
+        static SqlTransaction GetTransaction(NSCDBClass2 record)
+        {
+            return (SqlTransaction)typeof(NSCDBClass2).GetField("Transaction", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(record);
+        }
+    }
+}
