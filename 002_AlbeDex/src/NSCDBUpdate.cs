@@ -12,7 +12,7 @@ namespace AlbeDex
         public static bool RunMultipleCommands(string connString, string sql)
         {
             bool ok = true;
-            foreach (string batch in Regex.Split(sql, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
+            foreach (string batch in Regex.Split(sql, @"^\s*GO\s*$", RegexOptions.Multiline))
             {
                 if (batch.Trim() == "")
                     continue;

@@ -408,6 +408,7 @@ namespace SqlServerStandIn
                         outText = DottedName(t, ref i);
                         break;
                     case TokenKind.Symbol:
+                        if (x.Text == "+" && (IsText(t, i - 1) || IsText(t, i + 1))) outText = "||";
                         if (x.Text == "(" && i + 2 < t.Count && t[i + 1].Is("NOLOCK") && t[i + 2].IsSymbol(")")) { i += 2; continue; }
                         if (x.Text == "(") level++;
                         if (x.Text == ")") level--;
@@ -417,6 +418,23 @@ namespace SqlServerStandIn
             }
             if (limit != null) sb.Append("LIMIT ").Append(limit);
             return sb.ToString();
+        }
+
+        /// <summary>Whether the operand at k is text, so that + next to it concatenates as in T-SQL:
+        /// a string, a variable holding one, or a column declared with a character type.</summary>
+        bool IsText(List<Token> t, int k)
+        {
+            if (k < 0 || k >= t.Count) return false;
+            Token x = t[k];
+            if (x.Kind == TokenKind.String) return true;
+            if (x.Kind == TokenKind.Variable) return Vars.ContainsKey(x.Value) && Vars[x.Value] is string;
+            if (!x.IsName || x.Kind == TokenKind.Word && (k + 1 < t.Count && t[k + 1].IsSymbol("("))) return false;
+            using (SqliteCommand cmd = new SqliteCommand("SELECT decl FROM __columns WHERE col = @c", conn, transaction))
+            {
+                cmd.Parameters.AddWithValue("@c", x.Name);
+                object decl = cmd.ExecuteScalar();
+                return decl is string && Column.FromDecl("", (string)decl).Kind == 's';
+            }
         }
 
         /// <summary>A possibly dotted name, the schema dbo left out, the system views pointed at the catalog.</summary>
