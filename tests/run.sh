@@ -13,6 +13,12 @@ trap 'kill $server 2>/dev/null; rm -rf "$data"' EXIT
 # (Debian's gss-ntlmssp), taking the credentials from this file; the stand-in lets them in.
 echo "WORKGROUP:$(id -un):any" > "$data/ntlm-users"
 export NTLM_USER_FILE="$data/ntlm-users"
+# The card gateway stand-in (stubs/CardGateway) as the web proxy on port 14340, under a certificate
+# that make-certificate.sh makes and has Mono trust.
+bash stubs/CardGateway/make-certificate.sh stubs/CardGateway/bin/certificate > /dev/null
+mono stubs/CardGateway/bin/Debug/CardGatewayStandIn.exe 14340 stubs/CardGateway/bin/certificate/gateway.pfx > /tmp/gateway.log 2>&1 &
+gateway=$!
+trap 'kill $server $gateway 2>/dev/null; rm -rf "$data"' EXIT
 sleep 1
 cd tests/Backend.Tests/bin/Debug
 set +e
