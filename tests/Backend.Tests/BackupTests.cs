@@ -119,6 +119,45 @@ namespace Backend.Tests
             Assert.Equal("first", ItemName(db));
         }
 
+        /// <summary>Answers Mono's file dialog: the file name typed into its name box, then its button.</summary>
+        static void ChooseInFileDialog(string shownName, string chosen, string button)
+        {
+            UI.WhenShown<Form>(d =>
+            {
+                Controls(d).OfType<ComboBox>().First(c => c.Text == shownName).Text = chosen;
+                Controls(d).OfType<Button>().First(b => b.Text == button).PerformClick();
+            }, d => d.GetType().Name == "DialogForm");
+        }
+
+        static System.Collections.Generic.IEnumerable<Control> Controls(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (Control inner in Controls(c)) yield return inner;
+            }
+        }
+
+        [Fact]
+        public void B5_BrowseButtonsPutTheChosenFileInTheirFields()
+        {
+            DefaultCompany(Server.NewCompany("Browse"));
+            fBackup f = Shown();
+            string chosen = Path.Combine(Folder, "chosen" + DateTime.Now.Ticks + ".Bak");
+            Server.Field<TextBox>(f, "cBackupPath").Text = Path.Combine(Folder, "first.Bak");
+            ChooseInFileDialog("first.Bak", chosen, "Save");
+            Server.Field<Button>(f, "cBackupSelect").PerformClick();
+            Assert.Equal(chosen, Server.Field<TextBox>(f, "cBackupPath").Text);
+
+            File.WriteAllText(chosen, "");
+            UI.AnswerMessages(DialogResult.OK);
+            Server.Field<RadioButton>(f, "cRestore").Checked = true;
+            ChooseInFileDialog("", chosen, "Open");
+            Server.Field<Button>(f, "cRestoreSelect").PerformClick();
+            Assert.Equal(chosen, Server.Field<TextBox>(f, "cRestorePath").Text);
+            f.Close();
+        }
+
         [Fact]
         public void B4_RememberedFolderIsStoredOnCloseAndFillsBothPaths()
         {

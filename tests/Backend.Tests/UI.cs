@@ -15,13 +15,18 @@ namespace Backend.Tests
     {
         public static void WhenShown<T>(Action<T> act) where T : Form
         {
+            WhenShown(act, f => true);
+        }
+
+        public static void WhenShown<T>(Action<T> act, Func<T, bool> which) where T : Form
+        {
             texts = null;
             Timer timer = new Timer();
             timer.Interval = 100;
             timer.Tick += delegate
             {
                 foreach (Form f in Application.OpenForms)
-                    if (f is T && f.Visible)
+                    if (f is T && f.Visible && which((T)f))
                     {
                         timer.Stop();
                         timer.Dispose();
