@@ -93,9 +93,7 @@ namespace SqlServerStandIn
             if (!IsSqliteFile(path))
                 throw new SqlError(3241, "The media family on device '" + path + "' is incorrectly formed. SQL Server cannot process this media family.");
             if (catalog.DataFile(name) == null)
-            {
-                Tokens("CREATE DATABASE [" + name.Replace("]", "]]") + "]", x => CreateDatabase(x));
-            }
+                CreateDatabase(Sql.Tokenize("CREATE DATABASE [" + name.Replace("]", "]]") + "]"));
             using (SqliteConnection c = Catalog.Open(DatabaseFile(name)))
             {
                 Catalog.Exec(c, "ATTACH DATABASE " + Sql.Quote(path) + " AS bk");
@@ -124,11 +122,6 @@ namespace SqlServerStandIn
                     Catalog.Exec(c, "DETACH DATABASE bk");
                 }
             }
-        }
-
-        void Tokens(string sql, Action<List<Token>> action)
-        {
-            action(Sql.Tokenize(sql));
         }
 
         static List<string[]> Rows(SqliteConnection c, string sql)

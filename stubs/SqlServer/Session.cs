@@ -138,7 +138,6 @@ namespace SqlServerStandIn
         /// <summary>LOGIN7: any SQL login is let in; integrated security starts the NTLM exchange.</summary>
         bool Login(byte[] m, TdsWriter w)
         {
-            TdsReader r = new TdsReader(m, 0);
             Func<int, string> field = at =>
             {
                 int offset = BitConverter.ToUInt16(m, at), length = BitConverter.ToUInt16(m, at + 2);
@@ -237,7 +236,6 @@ namespace SqlServerStandIn
                 return;
             }
             EnvChanges(w, database, inTransaction);
-            int more = 0;
             foreach (Result res in results)
             {
                 if (res.Set != null)
@@ -246,7 +244,6 @@ namespace SqlServerStandIn
                     foreach (object[] row in res.Set.Rows) w.Row(res.Set.Columns, row);
                 }
                 w.Done(done == 0xFE ? (byte)0xFF : (byte)0xFD, 0x0001 | (res.Count >= 0 ? 0x0010 : 0), res.Command, Math.Max(res.Count, 0));
-                more++;
             }
             if (afterResults != null) afterResults();
             w.Done(done, 0, 0, 0);
