@@ -48,9 +48,7 @@ namespace SqlServerStandIn
 
         public void Use(string name)
         {
-            string file = name.Equals("master", StringComparison.OrdinalIgnoreCase) ? catalog.MasterFile : catalog.DataFile(name);
-            if (file == null)
-                throw new SqlError(911, "Database '" + name + "' does not exist. Make sure that the name is entered correctly.");
+            string file = DatabaseFile(name);
             if (transaction != null) Rollback();
             Close();
             conn = Catalog.Open(file);

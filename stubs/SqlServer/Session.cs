@@ -153,9 +153,7 @@ namespace SqlServerStandIn
                 byte[] challenge = ntlm.Challenge(m.Skip(offset).Take(length).ToArray());
                 if (challenge == null)
                 {
-                    w.Message(true, 18452, "Login failed. The login is from an untrusted domain and cannot be used with Integrated authentication.", 14);
-                    w.Done(0xFD, 0x0002, 0, 0);
-                    return false;
+                    return Refuse(w, 18452, "Login failed. The login is from an untrusted domain and cannot be used with Integrated authentication.", 14);
                 }
                 w.Byte(0xED);
                 w.UShort(challenge.Length);
@@ -169,9 +167,7 @@ namespace SqlServerStandIn
         {
             if (ntlm == null || !ntlm.Authenticate(m))
             {
-                w.Message(true, 18452, "Login failed. The login is from an untrusted domain and cannot be used with Integrated authentication.", 14);
-                w.Done(0xFD, 0x0002, 0, 0);
-                return false;
+                return Refuse(w, 18452, "Login failed. The login is from an untrusted domain and cannot be used with Integrated authentication.", 14);
             }
             return Accept(w);
         }
@@ -184,9 +180,7 @@ namespace SqlServerStandIn
             }
             catch (SqlError)
             {
-                w.Message(true, 4060, "Cannot open database \"" + loginDatabase + "\" requested by the login. The login failed.", 11);
-                w.Done(0xFD, 0x0002, 0, 0);
-                return false;
+                return Refuse(w, 4060, "Cannot open database \"" + loginDatabase + "\" requested by the login. The login failed.", 11);
             }
             w.EnvChange(1, engine.Database, "master");
             w.Collation7();
@@ -194,6 +188,13 @@ namespace SqlServerStandIn
             w.LoginAck();
             w.Done(0xFD, 0, 0, 0);
             return true;
+        }
+
+        static bool Refuse(TdsWriter w, int number, string text, byte severity)
+        {
+            w.Message(true, number, text, severity);
+            w.Done(0xFD, 0x0002, 0, 0);
+            return false;
         }
 
         void Reset(TdsWriter w)

@@ -13,7 +13,6 @@ namespace SqlServerStandIn
         public string Text;      // as written
         public string Value;     // word in upper case, identifier or string content
         public int Start, End;   // in the source text
-        public bool Unicode;     // N'...'
 
         public bool Is(string word) { return Kind == TokenKind.Word && Value == word; }
         public bool IsSymbol(string s) { return Kind == TokenKind.Symbol && Text == s; }
@@ -65,8 +64,7 @@ namespace SqlServerStandIn
                 if (c == '\'' || ((c == 'N' || c == 'n') && i + 1 < s.Length && s[i + 1] == '\''))
                 {
                     t.Kind = TokenKind.String;
-                    t.Unicode = c != '\'';
-                    int j = i + (t.Unicode ? 2 : 1);
+                    int j = i + (c != '\'' ? 2 : 1);
                     StringBuilder sb = new StringBuilder();
                     while (j < s.Length)
                     {

@@ -167,7 +167,6 @@ namespace SqlServerStandIn
 
         public TdsWriter() { w = new BinaryWriter(ms); }
 
-        public bool IsEmpty { get { return ms.Length == 0; } }
         public byte[] ToArray() { return ms.ToArray(); }
         public void Byte(byte b) { w.Write(b); }
         public void UShort(int v) { w.Write((ushort)v); }
