@@ -576,7 +576,11 @@ namespace AlbeDex
 			
 					// Write the remaining buffer.
 					size+=(int)retval;
-					oWriter.Write(outByte, 0, (int)retval - 1 ); // -1 is because the last byte might cause a textend when it's empty.
+					// -1 leaves out the 0x0 byte that SaveToBlob stores after the data, the last one read.
+					if (retval > 0)
+						oWriter.Write(outByte, 0, (int)retval - 1 );
+					else if (size > 0)
+						s.SetLength(s.Position - 1);
 
 					oWriter.Flush();
 					s.Flush();

@@ -1137,9 +1137,11 @@ namespace AlbeDex
 
                     }
                     rv += (int)bytesRead;
-                    // Write the remaining buffer.
+                    // Write the remaining buffer, less the 0x0 byte that SaveToBlob stores after the data.
                     if (bytesRead > 0)
-                        bw.Write(buffer, 0, (int)bytesRead);
+                        bw.Write(buffer, 0, (int)bytesRead - 1);
+                    else if (rv > 0)
+                        s.SetLength(s.Position - 1);
 
                     bw.Flush();
                     s.Flush();
@@ -1391,11 +1393,10 @@ namespace AlbeDex
                 }
                 if (internals[GetType()].blobFields != "")
                 {
-                    char[] SplitChar = { ',' };
-                    string[] fs = internals[GetType()].blobFields.Split(SplitChar);
-                    bool found = false;
+                    string[] fs = internals[GetType()].blobFields.Split(new string[] { ", " }, StringSplitOptions.None);
                     for (int i = 0; i <= fs.Length - 1; i++)
                     {
+                        bool found = false;
                         for (int j = 0; j <= mf.Length - 1; j++)
                         {
                             if (mf[j].Name.ToLower() == fs[i].ToLower())

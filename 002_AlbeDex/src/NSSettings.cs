@@ -20,7 +20,7 @@ namespace AlbeDex
         }
         public static string UserSpecificFileName(string userId, string FormName, string settingName, string extension)
         {
-            string path = "user" + userId + "\\" + FormName + "_" + settingName + "." + extension;
+            string path = Path.Combine("user" + userId, FormName + "_" + settingName + "." + extension);
             if (!Directory.Exists(Path.GetDirectoryName(path)))
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
             return path;

@@ -92,9 +92,10 @@ namespace Backend.Tests
             Assert.Equal(new DateTime(2024, 3, 4, 5, 6, 7), SampleSettings.When);
 
             SampleObjectSettings o = new SampleObjectSettings { Width = 33, Title = "w" };
-            Assert.True(NSSettings.Save(file, typeof(SampleObjectSettings), o));
+            string userFile = NSSettings.UserSpecificFileName(7, "fSales", "grid", "xml");
+            Assert.True(NSSettings.Save(userFile, typeof(SampleObjectSettings), o));
             SampleObjectSettings read = new SampleObjectSettings();
-            Assert.True(NSSettings.Load(file, typeof(SampleObjectSettings), read));
+            Assert.True(NSSettings.Load(userFile, typeof(SampleObjectSettings), read));
             Assert.Equal(33, read.Width);
             Assert.Equal("w", read.Title);
 

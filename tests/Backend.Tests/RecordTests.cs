@@ -72,13 +72,7 @@ namespace Backend.Tests
             Assert.Equal("Sara B", loaded.LoadText("name"));
             Assert.Equal(1, NSCCommon.RunSqlScalar(cs, "select count(*) from dbuserstest2"));
 
-            byte[] picture = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
-            NSCCommon.Errors.Clear();
-            int saved = loaded.SaveToBlob("picture", new MemoryStream(picture));
-            Assert.True(saved == 384, string.Join("\n", NSCCommon.Errors));
-            MemoryStream read = new MemoryStream();
-            loaded.LoadFromBlob("picture", read);
-            Assert.Equal(picture, read.ToArray());
+            AssertBlobsComeBackAsSaved(loaded.SaveToBlob, loaded.LoadFromBlob);
 
             Assert.True(loaded.Delete());
             Assert.False(new UserRecord().Load("where personid = " + u.personid, false));
@@ -88,7 +82,7 @@ namespace Backend.Tests
         public void L14_RecordLoadsSavesDeletesWithEventsTransactionsAndSerializedFields()
         {
             string cs = Server.ConnectionString(Server.NewCompany("Charges"));
-            NSCCommon.RunSqlNonQuery(cs, "CREATE TABLE dbCharges (id int IDENTITY(1,1) PRIMARY KEY, title nvarchar(50), amount decimal(18,2), paid bit, serializedProps nvarchar(max))");
+            NSCCommon.RunSqlNonQuery(cs, "CREATE TABLE dbCharges (id int IDENTITY(1,1) PRIMARY KEY, title nvarchar(50), amount decimal(18,2), paid bit, picture image, serializedProps nvarchar(max))");
             List<string> events = new List<string>();
             NSCDBClass2.SetHandlers(typeof(Charge), id => events.Add("new " + id), id => events.Add("edit " + id), id => events.Add("delete " + id));
             Charge.Initialize(cs);
@@ -109,6 +103,7 @@ namespace Backend.Tests
             Charge again = new Charge();
             again.Load(2);
             Assert.Equal("changed", again.note);
+            AssertBlobsComeBackAsSaved(again.SaveToBlob, again.LoadFromBlob);
 
             List<string> titles = new List<string>();
             Charge many = new Charge();
@@ -131,6 +126,34 @@ namespace Backend.Tests
             Assert.True(again.Delete());
             Assert.Equal(new[] { "delete 3", "delete 2" }, events.Skip(events.Count - 2));
             Assert.Equal(1, NSCCommon.RunSqlScalar(cs, "select count(*) from dbCharges"));
+        }
+
+        [Fact]
+        public void L18_SecondRecordTemplateSavesLoadsAndDeletesOnceInitialized()
+        {
+            string cs = Server.ConnectionString(Server.NewCompany("Template"));
+            NSCCommon.RunSqlNonQuery(cs, "CREATE TABLE dbTemplate (id int IDENTITY(1,1) PRIMARY KEY, picture image)");
+            NSCDBClass2Inherited.Initialize(cs, "dbTemplate", "id");
+            Assert.Equal("dbTemplate", NSCDBClass2Inherited.TableName);
+            Assert.True(new NSCDBClass2Inherited().Save());
+            Assert.True(new NSCDBClass2Inherited().Load(1));
+            Assert.True(NSCDBClass2Inherited.Delete(1));
+            Assert.Equal(0, NSCCommon.RunSqlScalar(cs, "select count(*) from dbTemplate"));
+        }
+
+        /// <summary>Blobs of 127 bytes (stored with the 0x0 seed as 128) and 500 bytes come back as saved.</summary>
+        static void AssertBlobsComeBackAsSaved(Func<string, Stream, int> save, Func<string, Stream, int> load)
+        {
+            foreach (int length in new[] { 127, 500 })
+            {
+                byte[] picture = Enumerable.Range(0, length).Select(i => (byte)i).ToArray();
+                NSCCommon.Errors.Clear();
+                save("picture", new MemoryStream(picture));
+                MemoryStream read = new MemoryStream();
+                load("picture", read);
+                Assert.True(NSCCommon.Errors.Count == 0, string.Join("\n", NSCCommon.Errors));
+                Assert.Equal(picture, read.ToArray());
+            }
         }
 
         static SqlTransaction GetTransaction(NSCDBClass2 record)

@@ -9,6 +9,10 @@ namespace AlbeDex.Templates
         //new class to be derived and type it for static main private members to act diffrent for different derived classes
         private static System.Type thisType = typeof(NSCDBClass2Inherited);
         //Static functions are not inherited, so to get own we have to define them
+        public static void Initialize(string connectionString, string tableName, string idField)
+        {
+            Initialize(thisType, connectionString, tableName, idField);
+        }
         public static bool Delete(int id)
         {
             return Delete(id, thisType);
