@@ -1,7 +1,7 @@
 // SQL Server stand-in for this project's tests and tries (SQL Server can't be had on these machines).
 // It speaks TDS as Mono's System.Data.SqlClient does, on 127.0.0.1 at the port given on its command
 // line, and hands storage and queries on to SQLite (Mono.Data.Sqlite): one SQLite file per database,
-// the list of databases in master.db of the data folder. It lets every login in (a plain sign-in
+// the list of databases in master.mdf of the data folder. It lets every login in (a plain sign-in
 // stand-in) and understands the T-SQL that this project's code sends, not the whole language.
 //
 //   mono SqlServerStandIn.exe <port> <data folder>
