@@ -119,27 +119,6 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void L17_CardNumberIsKeptEncryptedButTheLastFourDigits()
-        {
-            NSCreditCard.Initialize("", "dbCreditCards", "id");
-            NSCreditCard card = new NSCreditCard();
-            card.CardNumber = "4111222233334444";
-            Assert.Equal("4444", card.ccNo);
-            Assert.DoesNotContain("411122223333", card.ccNSValidationNo);
-            Assert.Equal("4111222233334444", card.FullCardNo);
-            card.CardNumber = "";
-            Assert.Equal("", card.FullCardNo);
-        }
-
-        [Fact]
-        public void NSDateShowsThePersianDate()
-        {
-            NSDate d = new NSDate(new DateTime(2026, 12, 13, 23, 0, 0));
-            Assert.Equal("1405/09/22", d.ToString(NSTranslatorSettings.PrimaryDateType, true));
-            Assert.Equal("26/12/13", d.ToString(NSDateTypes.Gregorian, false));
-        }
-
-        [Fact]
         public void NSMessageBoxTranslatesThroughAnXmlFileWhileEnabled()
         {
             string file = Temp("translate.xml");

@@ -115,7 +115,13 @@ namespace Backend.Tests
             string bak = Directory.GetFiles(folder, "Backup_*.Bak").Single();
 
             NSCCommon.RunSqlNonQuery(Server.ConnectionString(db), "update dbItems set name = N'changed' where id = 1");
-            NSCCommon.RunSqlNonQuery(Server.ConnectionString(db), "USE [master]; RESTORE DATABASE [" + db + "] FROM DISK = N'" + bak + "' WITH FILE = 1, REPLACE");
+            UI.AnswerMessages(DialogResult.Yes);
+            fBackup f = Shown();
+            Server.Field<ComboBox>(f, "cInstance").SelectedIndex = clInstances.Instance.Instances.FindIndex(i => i.Id == id);
+            Server.Field<RadioButton>(f, "cRestore").Checked = true;
+            Server.Field<TextBox>(f, "cRestorePath").Text = bak;
+            Server.Field<Button>(f, "cOK").PerformClick();
+            f.Close();
             Assert.Equal("first", ItemName(db));
         }
 

@@ -89,9 +89,8 @@ namespace Backend.Tests
             Assert.False(card.AuthorizeAndCapture(99.95m));
             Assert.True(card.Save());
 
-            string stored = (string)NSCCommon.RunSqlScalar(cs, "select ccNSValidationNo from dbCreditCards where id = " + card.id);
-            Assert.DoesNotContain("550000000000", stored);
             NSCreditCard loaded = new NSCreditCard(card.id);
+            Assert.DoesNotContain("550000000000", loaded.ccNSValidationNo);
             Assert.Equal("5500000000000004", loaded.FullCardNo);
             Assert.Equal(99.95m, loaded.amount);
             Assert.Equal(NSCreditCard.ChargeMethods.AUTH_CAPTURE, loaded.ChargeMethod);

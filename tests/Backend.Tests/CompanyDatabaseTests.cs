@@ -68,7 +68,8 @@ namespace Backend.Tests
             {
                 NSCCommon.RunSqlNonQuery(Server.ConnectionString("master"), "CREATE DATABASE [" + db + year + "]");
                 NSCCommon.RunSqlNonQuery(Server.ConnectionString(db + year), "CREATE TABLE dbCompany (id int IDENTITY(1,1), yearName nvarchar(50), yearComment nvarchar(200))");
-                NSCCommon.RunSqlNonQuery(Server.ConnectionString(db + year), "INSERT INTO dbCompany (yearName, yearComment) VALUES (N'سال " + year.Substring(1, 4) + "', N'closed')");
+                NSCCommon.RunSqlNonQuery(Server.ConnectionString(db + year), "INSERT INTO dbCompany (yearName, yearComment) VALUES (@name, N'closed')", -1, true,
+                    new[] { new SqlParameter("@name", "سال " + year.Substring(1, 4)) });
             }
             NSCCommon.RunSqlNonQuery(Server.ConnectionString("master"), "CREATE DATABASE [" + db + "x]");
             clInstance company = new clInstance { Id = 1, Name = "Years", ConnStr = Server.ConnectionString(db) };

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -32,7 +33,7 @@ namespace Backend.Tests
             for (int i = 0; i < 100 && started == null; i++, System.Threading.Thread.Sleep(100))
                 if (File.Exists(Path.Combine(folder, "accountant-started.txt"))) started = File.ReadAllText(Path.Combine(folder, "accountant-started.txt")).Trim();
             DataTable years = NSCCommon.RunSqlQuery(Server.ConnectionString("master"),
-                "select name from master.sys.databases where name like '" + db + "[_]%'").Tables[0];
+                "select name from master.sys.databases where name like @name", new[] { new SqlParameter("@name", db + "_%") }).Tables[0];
             string newDb = (string)years.Rows.Cast<DataRow>().Single()[0];
             Assert.Equal("instanceid=5 CloseYear=72 DBName=" + newDb + " UserId=3", started);
             Assert.Equal(db.ToLower() + "_" + DateTime.Now.ToString("yyyy_MM_dd_"), newDb.Substring(0, db.Length + 12));
