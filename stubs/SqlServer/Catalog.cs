@@ -25,7 +25,7 @@ namespace SqlServerStandIn
                 Exec(c, "CREATE TABLE IF NOT EXISTS databases (database_id INTEGER PRIMARY KEY, name TEXT COLLATE NOCASE UNIQUE)");
                 Exec(c, "CREATE TABLE IF NOT EXISTS master_files (database_id INTEGER, file_id INTEGER, type INTEGER, physical_name TEXT)");
                 Exec(c, "INSERT OR IGNORE INTO databases VALUES (1, 'master')");
-                Exec(c, "INSERT INTO master_files SELECT 1, 1, 0, " + Sql.Quote(MasterFile) + " WHERE NOT EXISTS (SELECT 1 FROM master_files WHERE database_id = 1)");
+                Exec(c, "INSERT INTO master_files SELECT 1, 1, 0, ? WHERE NOT EXISTS (SELECT 1 FROM master_files WHERE database_id = 1)", MasterFile);
                 InitDatabaseFile(c);
             }
         }
@@ -38,10 +38,14 @@ namespace SqlServerStandIn
             return c;
         }
 
-        public static void Exec(SqliteConnection c, string sql)
+        /// <summary>Runs a statement; values are bound in order to its ? parameters.</summary>
+        public static void Exec(SqliteConnection c, string sql, params object[] values)
         {
             using (SqliteCommand cmd = new SqliteCommand(sql, c))
+            {
+                foreach (object v in values) cmd.Parameters.Add(new SqliteParameter { Value = v });
                 cmd.ExecuteNonQuery();
+            }
         }
 
         /// <summary>The tables every database has for what SQLite keeps no place for: the T-SQL types of
@@ -84,17 +88,6 @@ namespace SqlServerStandIn
                         cmd.Parameters.AddWithValue("@file", files[i]);
                         cmd.ExecuteNonQuery();
                     }
-                }
-        }
-
-        public void Remove(string db)
-        {
-            lock (Lock)
-                using (SqliteConnection c = Open(MasterFile))
-                using (SqliteCommand cmd = new SqliteCommand("DELETE FROM master_files WHERE database_id IN (SELECT database_id FROM databases WHERE name = @n); DELETE FROM databases WHERE name = @n", c))
-                {
-                    cmd.Parameters.AddWithValue("@n", db);
-                    cmd.ExecuteNonQuery();
                 }
         }
     }

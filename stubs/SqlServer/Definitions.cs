@@ -74,7 +74,7 @@ namespace SqlServerStandIn
             {
                 if (File.Exists(path)) File.Delete(path);
                 using (SqliteConnection c = Catalog.Open(file))
-                    Catalog.Exec(c, "VACUUM INTO " + Sql.Quote(path));
+                    Catalog.Exec(c, "VACUUM INTO ?", path);
             }
             catch (Exception e)
             {
@@ -96,7 +96,7 @@ namespace SqlServerStandIn
                 CreateDatabase(Sql.Tokenize("CREATE DATABASE [" + name.Replace("]", "]]") + "]"));
             using (SqliteConnection c = Catalog.Open(DatabaseFile(name)))
             {
-                Catalog.Exec(c, "ATTACH DATABASE " + Sql.Quote(path) + " AS bk");
+                Catalog.Exec(c, "ATTACH DATABASE ? AS bk", path);
                 try
                 {
                     List<string[]> main = Rows(c, "SELECT type, name FROM main.sqlite_master WHERE name NOT LIKE 'sqlite%' AND type IN ('table', 'view')");
@@ -138,11 +138,11 @@ namespace SqlServerStandIn
             return rows;
         }
 
-        void Exec(string sql)
+        void Exec(string sql, params object[] values)
         {
             try
             {
-                using (SqliteCommand cmd = Command(sql))
+                using (SqliteCommand cmd = Command(sql, values))
                     cmd.ExecuteNonQuery();
             }
             catch (SqliteException e)
@@ -189,7 +189,7 @@ namespace SqlServerStandIn
             }
             Exec("CREATE TABLE " + table + " (" + string.Join(", ", defs) + ")");
             foreach (string[] c in columns)
-                Exec("INSERT INTO __columns VALUES (" + Sql.Quote(tableName) + ", " + Sql.Quote(c[0]) + ", " + Sql.Quote(c[1]) + ", " + c[2] + ", " + c[3] + ")");
+                Exec("INSERT INTO __columns VALUES (?, ?, ?, ?, ?)", tableName, c[0], c[1], c[2], c[3]);
         }
 
         /// <summary>One column of CREATE TABLE or ALTER TABLE ADD in SQLite's terms; meta gets its name,
@@ -246,9 +246,9 @@ namespace SqlServerStandIn
         /// <summary>Gives a column a default: SQLite cannot alter one, so its table's definition is rewritten.</summary>
         void SetDefault(string table, string column, List<Token> value)
         {
-            string sql = Scalar("SELECT sql FROM sqlite_master WHERE type = 'table' AND name = " + Sql.Quote(table) + " COLLATE NOCASE") as string;
+            string sql = Scalar("SELECT sql FROM sqlite_master WHERE type = 'table' AND name = ? COLLATE NOCASE", table) as string;
             if (sql == null) throw new SqlError(4902, "Cannot find the object \"" + table + "\" because it does not exist or you do not have permissions.");
-            string decl = Scalar("SELECT decl FROM __columns WHERE tbl = " + Sql.Quote(table) + " AND col = " + Sql.Quote(column)) as string ?? "";
+            string decl = Scalar("SELECT decl FROM __columns WHERE tbl = ? AND col = ?", table, column) as string ?? "";
             System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(sql, "\"" + System.Text.RegularExpressions.Regex.Escape(column) + "\" (INTEGER PRIMARY KEY|" + System.Text.RegularExpressions.Regex.Escape(SqliteDecl(decl)) + ")", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             if (!m.Success) throw new SqlError(1752, "Column '" + column + "' in table '" + table + "' is invalid for creating a default constraint.");
             sql = sql.Insert(m.Index + m.Length, " DEFAULT (" + Translate(value) + ")");
@@ -256,7 +256,7 @@ namespace SqlServerStandIn
             Exec("PRAGMA writable_schema = ON");
             try
             {
-                Exec("UPDATE sqlite_master SET sql = " + Sql.Quote(sql) + " WHERE type = 'table' AND name = " + Sql.Quote(table) + " COLLATE NOCASE");
+                Exec("UPDATE sqlite_master SET sql = ? WHERE type = 'table' AND name = ? COLLATE NOCASE", sql, table);
                 Exec("PRAGMA schema_version = " + (version + 1));
             }
             finally
@@ -293,7 +293,7 @@ namespace SqlServerStandIn
         void Keep(string name, string type, string parent, string definition)
         {
             if (name == null) return;
-            Exec("INSERT OR REPLACE INTO __objects VALUES (" + Sql.Quote(name) + ", " + Sql.Quote(type) + ", " + Sql.Quote(parent ?? "") + ", " + Sql.Quote(definition) + ")");
+            Exec("INSERT OR REPLACE INTO __objects VALUES (?, ?, ?, ?)", name, type, parent ?? "", definition);
         }
 
         /// <summary>CREATE [UNIQUE] [NON]CLUSTERED INDEX name ON table (columns) [WITH (...)] [ON [PRIMARY]].</summary>
@@ -338,32 +338,8 @@ namespace SqlServerStandIn
                 if (col.Count < 2) continue;
                 string[] meta;
                 Exec("ALTER TABLE " + table + " ADD COLUMN " + ColumnDefinition(col, null, out meta));
-                Exec("INSERT INTO __columns VALUES (" + Sql.Quote(tableName) + ", " + Sql.Quote(meta[0]) + ", " + Sql.Quote(meta[1]) + ", 0, " + meta[3] + ")");
+                Exec("INSERT INTO __columns VALUES (?, ?, ?, 0, ?)", tableName, meta[0], meta[1], meta[3]);
             }
-        }
-
-        void Drop(List<Token> t)
-        {
-            string what = t[1].Value;
-            int i = 2;
-            if (what == "DATABASE")
-            {
-                string name = t[2].Name;
-                DatabaseFile(name);
-                catalog.Remove(name);
-                return;
-            }
-            if (what == "TABLE" || what == "VIEW" || what == "INDEX")
-            {
-                string name = DottedName(t, ref i);
-                if (what == "TABLE") Exec("DELETE FROM __columns WHERE tbl = " + Sql.Quote(t[i].Name));
-                Exec("DELETE FROM __objects WHERE name = " + Sql.Quote(t[i].Name) + " OR parent = " + Sql.Quote(t[i].Name));
-                if (what == "VIEW" && Scalar("SELECT COUNT(*) FROM sqlite_master WHERE type = 'view' AND name = " + Sql.Quote(t[i].Name) + " COLLATE NOCASE").ToString() == "0") return;
-                Exec("DROP " + what + " " + name);
-                return;
-            }
-            DottedName(t, ref i);
-            Exec("DELETE FROM __objects WHERE name = " + Sql.Quote(t[i].Name));
         }
     }
 }

@@ -53,7 +53,7 @@ namespace SqlServerStandIn
             Close();
             conn = Catalog.Open(file);
             if (file != catalog.MasterFile)
-                Catalog.Exec(conn, "ATTACH DATABASE " + Sql.Quote(catalog.MasterFile) + " AS sysdb");
+                Catalog.Exec(conn, "ATTACH DATABASE ? AS sysdb", catalog.MasterFile);
             Database = name.Equals("master", StringComparison.OrdinalIgnoreCase) ? "master" : name;
         }
 
@@ -91,17 +91,12 @@ namespace SqlServerStandIn
                 foreach (Statement st in Sql.Parse(Sql.Tokenize(sql)))
                     Run(st, results);
             }
-            catch (ReturnException)
-            {
-            }
             finally
             {
                 source = saved;
             }
             return results;
         }
-
-        class ReturnException : Exception { }
 
         void Run(Statement st, List<Result> results)
         {
@@ -113,12 +108,6 @@ namespace SqlServerStandIn
             }
             if (st.Condition != null)
             {
-                if (st.Keyword == "WHILE")
-                {
-                    for (int n = 0; n < 100000 && Condition(st.Condition); n++)
-                        Run(st.Then, results);
-                    return;
-                }
                 Run(Condition(st.Condition) ? st.Then : st.Else, results);
                 return;
             }
@@ -128,11 +117,7 @@ namespace SqlServerStandIn
             {
                 case "USE": Use(t[1].Name); return;
                 case "SET": SetStatement(t); return;
-                case "DECLARE": Declare(t); return;
                 case "PRINT": case "GRANT": return;
-                case "RETURN":
-                    if (t.Count > 1) Vars["@return_value"] = Scalar(Translate(t.Skip(1).ToList()));
-                    throw new ReturnException();
                 case "BEGIN": Begin(); return;
                 case "COMMIT": Commit(); return;
                 case "ROLLBACK": Rollback(); return;
@@ -143,15 +128,13 @@ namespace SqlServerStandIn
                 case "CREATE":
                     if (second == "DATABASE") { CreateDatabase(t); return; }
                     if (second == "TABLE") { CreateTable(t); return; }
-                    if (second == "VIEW" || second == "FUNCTION" || second == "PROCEDURE" || second == "PROC" || second == "TRIGGER") { CreateObject(st); return; }
+                    if (second == "VIEW" || second == "FUNCTION" || second == "PROCEDURE" || second == "PROC") { CreateObject(st); return; }
                     CreateIndex(t);
                     return;
                 case "ALTER":
                     if (second == "DATABASE") { DatabaseFile(Name(t, 2)); return; }
                     if (second == "TABLE") { AlterTable(t); return; }
-                    CreateObject(st);
-                    return;
-                case "DROP": Drop(t); return;
+                    break;
             }
             if (st.Keyword == "SELECT" && t.Count > 2 && t[1].Kind == TokenKind.Variable && t[2].IsSymbol("="))
             {
@@ -186,28 +169,6 @@ namespace SqlServerStandIn
                 Vars[t[1].Value] = Scalar("SELECT " + Translate(t.Skip(3).ToList()));
         }
 
-        void Declare(List<Token> t)
-        {
-            int i = 1;
-            while (i < t.Count)
-            {
-                string name = t[i].Value;
-                Vars[name] = null;
-                i++;
-                int level = 0;
-                int start = -1;
-                while (i < t.Count && !(level == 0 && t[i].IsSymbol(",")))
-                {
-                    if (t[i].IsSymbol("(")) level++;
-                    if (t[i].IsSymbol(")")) level--;
-                    if (level == 0 && t[i].IsSymbol("=") && start < 0) start = i + 1;
-                    i++;
-                }
-                if (start > 0) Vars[name] = Scalar("SELECT " + Translate(t.GetRange(start, i - start)));
-                i++;
-            }
-        }
-
         void SelectIntoVariables(List<Token> t)
         {
             List<string> names = new List<string>();
@@ -237,18 +198,21 @@ namespace SqlServerStandIn
                     Vars[names[k]] = row[k];
         }
 
-        object Scalar(string sql)
+        object Scalar(string sql, params object[] values)
         {
-            Result r = Query(sql, "SELECT");
+            Result r = Query(sql, "SELECT", values);
             return r.Set != null && r.Set.Rows.Count > 0 ? r.Set.Rows[0][0] : null;
         }
 
-        SqliteCommand Command(string sql)
+        /// <summary>A command on the current database: the variables it names are bound by name, values in
+        /// order to its ? parameters.</summary>
+        SqliteCommand Command(string sql, object[] values)
         {
             SqliteCommand cmd = new SqliteCommand(sql, conn, transaction);
             foreach (KeyValuePair<string, object> v in Vars)
                 if (sql.IndexOf(v.Key, StringComparison.OrdinalIgnoreCase) >= 0)
                     cmd.Parameters.AddWithValue(v.Key, Bindable(v.Value));
+            foreach (object v in values) cmd.Parameters.Add(new SqliteParameter { Value = v });
             return cmd;
         }
 
@@ -261,13 +225,13 @@ namespace SqlServerStandIn
         }
 
         /// <summary>Runs translated SQL on SQLite: a result set with T-SQL column types, or a row count.</summary>
-        public Result Query(string sql, string keyword)
+        public Result Query(string sql, string keyword, params object[] parameters)
         {
             Result result = new Result();
             result.Command = keyword == "INSERT" ? 0xC3 : keyword == "UPDATE" ? 0xC5 : keyword == "DELETE" ? 0xC4 : keyword == "SELECT" ? 0xC1 : 0;
             try
             {
-                using (SqliteCommand cmd = Command(sql))
+                using (SqliteCommand cmd = Command(sql, parameters))
                 using (SqliteDataReader r = cmd.ExecuteReader())
                 {
                     if (r.FieldCount == 0)

@@ -5,30 +5,25 @@ using Mono.Data.Sqlite;
 
 namespace SqlServerStandIn
 {
-    /// <summary>Views, functions, procedures and triggers, kept as definitions; procedures run by name.</summary>
+    /// <summary>Views, functions and procedures, kept as definitions; procedures run by name.</summary>
     partial class Engine
     {
         void CreateObject(Statement st)
         {
             List<Token> t = st.Tokens;
-            int k = 1;
-            if (t[k].Is("OR")) k += 2;
-            string kind = t[k].Value;
-            int i = k + 1;
+            string kind = t[1].Value;
+            int i = 2;
             string sqliteName = DottedName(t, ref i);
             string name = t[i].Name;
-            string type = kind == "VIEW" ? "V" : kind == "FUNCTION" ? "FN" : kind == "TRIGGER" ? "TR" : "P";
-            string definition = st.Text(source);
-            if (st.Keyword == "ALTER" && type == "V")
-                Exec("DROP VIEW IF EXISTS " + sqliteName);
-            Exec("INSERT OR REPLACE INTO __objects VALUES (" + Sql.Quote(name) + ", " + Sql.Quote(type) + ", '', " + Sql.Quote(definition) + ")");
+            string type = kind == "VIEW" ? "V" : kind == "FUNCTION" ? "FN" : "P";
+            Exec("INSERT OR REPLACE INTO __objects VALUES (?, ?, '', ?)", name, type, st.Text(source));
             if (type == "V")
             {
                 int body = t.FindIndex(i, x => x.Is("AS"));
                 try
                 {
                     Exec("CREATE VIEW " + sqliteName + " AS " + Translate(t.Skip(body + 1).ToList()));
-                    Exec("DELETE FROM __objects WHERE name = " + Sql.Quote(name));
+                    Exec("DELETE FROM __objects WHERE name = ?", name);
                 }
                 catch (SqlError)
                 {
@@ -37,7 +32,7 @@ namespace SqlServerStandIn
             }
         }
 
-        /// <summary>EXEC name [@p =] value, ... : a procedure of this database; the server's own sp_ ones are accepted.</summary>
+        /// <summary>EXEC name [@p =] value, ... : a procedure of this database.</summary>
         void ExecProcedure(List<Token> t, List<Result> results)
         {
             int i = 1;
@@ -61,12 +56,9 @@ namespace SqlServerStandIn
         /// <summary>Runs a stored procedure's body with its parameters; output parameters come back in args.</summary>
         public List<Result> Call(string name, Dictionary<string, object> args, List<object> positional)
         {
-            object def = Scalar("SELECT definition FROM __objects WHERE type = 'P' AND name = " + Sql.Quote(name));
+            object def = Scalar("SELECT definition FROM __objects WHERE type = 'P' AND name = ?", name);
             if (def == null || def is DBNull)
-            {
-                if (name.StartsWith("sp_", StringComparison.OrdinalIgnoreCase)) return new List<Result>();
                 throw new SqlError(2812, "Could not find stored procedure '" + name + "'.");
-            }
             string text = (string)def;
             List<Token> t = Sql.Tokenize(text);
             int i = 2;
@@ -117,15 +109,13 @@ namespace SqlServerStandIn
             string table = parts[parts.Count - 2];
             object[] a = t.Skip(i + 1).Where(x => !x.IsSymbol(",")).Take(4).Select(x => x.Kind == TokenKind.Variable && Vars.ContainsKey(x.Value) ? Vars[x.Value] : Scalar("SELECT " + Translate(new List<Token> { x }))).ToArray();
             long row = long.Parse(System.Text.Encoding.ASCII.GetString(((byte[])a[0]).Where(b => b != 0).ToArray()));
-            object current = Scalar("SELECT \"" + column + "\" FROM \"" + table + "\" WHERE rowid = " + row);
+            object current = Scalar("SELECT \"" + column + "\" FROM \"" + table + "\" WHERE rowid = ?", row);
             byte[] old = current as byte[] ?? new byte[0];
             int offset = a[1] == null || a[1] is DBNull ? old.Length : Convert.ToInt32(a[1]);
             int delete = a[2] == null || a[2] is DBNull ? old.Length - offset : Convert.ToInt32(a[2]);
             byte[] data = a[3] as byte[] ?? new byte[0];
             byte[] updated = old.Take(offset).Concat(data).Concat(old.Skip(offset + delete)).ToArray();
-            Vars["@__updatetext"] = updated;
-            Exec("UPDATE \"" + table + "\" SET \"" + column + "\" = @__updatetext WHERE rowid = " + row);
-            Vars.Remove("@__updatetext");
+            Exec("UPDATE \"" + table + "\" SET \"" + column + "\" = ? WHERE rowid = ?", updated, row);
         }
     }
 }

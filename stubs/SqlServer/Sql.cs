@@ -37,9 +37,9 @@ namespace SqlServerStandIn
     static class Sql
     {
         static readonly HashSet<string> StatementWords = new HashSet<string> {
-            "SELECT", "INSERT", "UPDATE", "DELETE", "CREATE", "ALTER", "DROP", "SET", "USE", "BACKUP", "RESTORE",
-            "IF", "ELSE", "BEGIN", "END", "COMMIT", "ROLLBACK", "EXEC", "EXECUTE", "DECLARE", "PRINT", "UPDATETEXT",
-            "TRUNCATE", "WHILE", "RETURN", "GRANT" };
+            "SELECT", "INSERT", "UPDATE", "DELETE", "CREATE", "ALTER", "SET", "USE", "BACKUP", "RESTORE",
+            "IF", "ELSE", "BEGIN", "END", "COMMIT", "ROLLBACK", "EXEC", "EXECUTE", "PRINT", "UPDATETEXT",
+            "TRUNCATE", "GRANT" };
 
         public static List<Token> Tokenize(string s)
         {
@@ -159,7 +159,7 @@ namespace SqlServerStandIn
             if (i >= t.Count) return null;
             Statement st = new Statement();
             Token first = t[i];
-            if (first.Is("IF") || first.Is("WHILE"))
+            if (first.Is("IF"))
             {
                 st.Tokens.Add(t[i++]);
                 st.Condition = new List<Token>();
@@ -191,12 +191,10 @@ namespace SqlServerStandIn
                 i++;
                 return st;
             }
-            if ((first.Is("CREATE") || first.Is("ALTER")) && i + 1 < t.Count)
+            if (first.Is("CREATE") && i + 1 < t.Count)
             {
-                int k = i + 1;
-                if (t[k].Is("OR") && k + 2 < t.Count) k += 2;
-                string what = t[k].Value;
-                if (what == "VIEW" || what == "FUNCTION" || what == "PROCEDURE" || what == "PROC" || what == "TRIGGER")
+                string what = t[i + 1].Value;
+                if (what == "VIEW" || what == "FUNCTION" || what == "PROCEDURE" || what == "PROC")
                 {
                     while (i < t.Count) st.Tokens.Add(t[i++]);
                     return st;
