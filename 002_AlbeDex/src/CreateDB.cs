@@ -125,11 +125,12 @@ namespace AlbeDex
 			string sqlCommandPlus="";
 
 			try {
-				f = new System.IO.FileStream(sqlFileName, System.IO.FileMode.Open);
+				f = new System.IO.FileStream(sqlFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 				s = new System.IO.StreamReader(f);
 				sqlCommandPlus=s.ReadToEnd();
 			} catch (Exception e) {
 				MessageBox.Show(e.ToString(), "CreateDB->CreateIniTables->Opening SQL File");
+				r=1; //Error.
 			} finally {
 				try{
 					s.Close();
@@ -140,9 +141,7 @@ namespace AlbeDex
 			}
 
 			//split string into seperate command sqlstrings,seperated by GO command.
-			sqlCommandPlus=Regex.Replace(sqlCommandPlus, @"^\s*GO\s*$", "^", RegexOptions.Multiline);
-			char[] c=new char[]{'^'};
-			string[] sqlCommands=sqlCommandPlus.Split(c);
+			string[] sqlCommands=Regex.Split(sqlCommandPlus, @"^\s*GO\s*$", RegexOptions.Multiline);
 
 			//for each sql command ...
 			foreach(string s1 in sqlCommands) {

@@ -227,6 +227,7 @@ namespace AlbeDex
             }
             catch (Exception ex)
             {
+                CloseSQLConnection(ref conn);
                 ShowError("Error running command '" + Sql + "' on connection string; '" + HidePassword(ConnString) + "'\r\n" + ex.ToString(), "RunSqlScalar");
             }
             CloseSQLConnection(ref conn);
@@ -306,6 +307,7 @@ namespace AlbeDex
             }
             catch (Exception ex)
             {
+                CloseSQLConnection(ref conn);
                 if (showMessage)
                     ShowError("Error running command '" + Sql + "' on connection string; '" + HidePassword(ConnString) + "'\r\n" + ex.ToString(), "RunSqlNonQuery");
                 exception = ex;
@@ -372,6 +374,8 @@ namespace AlbeDex
             }
             catch (Exception ex)
             {
+                da.Dispose();
+                CloseSQLConnection(ref conn);
                 ShowError("Error running command '" + Sql + "' on connection string; '" + HidePassword(ConnString) + "'\r\n" + ex.ToString(), "RunSqlQuery");
                 ds = null;
             }
@@ -425,6 +429,8 @@ namespace AlbeDex
             }
             catch (Exception ex)
             {
+                da.Dispose();
+                CloseSQLConnection(ref conn);
                 ShowError("Error running command '" + SprocName + "' on connection string; '" + HidePassword(ConnString) + "'\r\n" + ex.ToString(), "RunSqlQuery");
                 ds = null;
             }
@@ -780,6 +786,7 @@ namespace AlbeDex
             }
             catch (Exception ex)
             {
+                CloseOleDbConnection(ref conn);
                 ShowError("Error running command '" + Sql + "' on connection string; '" + HidePassword(ConnString) + "'\r\n" + ex.ToString(), "RunOleDbScalar");
             }
             CloseOleDbConnection(ref conn);
@@ -800,6 +807,7 @@ namespace AlbeDex
             }
             catch (Exception ex)
             {
+                CloseOleDbConnection(ref conn);
                 ShowError("Error running command '" + Sql + "' on connection string; '" + HidePassword(ConnString) + "'\r\n" + ex.ToString(), "RunOleDbNonQuery");
                 o = -10;
             }

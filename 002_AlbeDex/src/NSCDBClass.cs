@@ -133,7 +133,7 @@ namespace AlbeDex
 			} catch (Exception e) {
 				NSCCommon.ShowError(e.ToString(), "CommonLoad: Error loading from " + TableName);
 			}
-			if ((!multi) && (!leaveConnectionOpen)) NSCCommon.CloseSQLConnection(ref conn);
+			if ((!multi || !ret) && (!leaveConnectionOpen)) NSCCommon.CloseSQLConnection(ref conn);
 
 			return ret;
 		}
@@ -247,11 +247,10 @@ namespace AlbeDex
 
 
 				if (blobFields!="") {
-					char[] c=new char[]{','};
-					string[] sp=blobFields.Split(c);
-					bool fnd=false;
+					string[] sp=blobFields.Split(new string[]{", "}, StringSplitOptions.None);
 					for (int i=0;i<sp.Length;i++) {
-						for (int j=0;j<m.Length;j++) if (m[j].Name.ToLower()==sp[i]) fnd=true;
+						bool fnd=false;
+						for (int j=0;j<m.Length;j++) if (m[j].Name.ToLower()==sp[i].ToLower()) fnd=true;
 
 						if (!fnd) {
 							if (sqlB != "") {
@@ -266,9 +265,11 @@ namespace AlbeDex
 
 
 
-				sqlString = sqlString + ") VALUES     (" + sqlB + ")";
+				// SCOPE_IDENTITY in the insert's own batch is its id, not one that a trigger made.
+				sqlString = sqlString + ") VALUES     (" + sqlB + "); SET @ScopeIdentity = SCOPE_IDENTITY()";
 
 				SqlCommand myCommand = new SqlCommand(sqlString, conn); 
+				myCommand.Parameters.Add("@ScopeIdentity", SqlDbType.Int).Direction = ParameterDirection.Output;
 
 				int nRowsAffected=0;
 				try {
@@ -283,10 +284,8 @@ namespace AlbeDex
 					ret=true;
 
 				if (idField!="" && isIDReadOnly) {
-					myCommand.CommandText="select @@IDENTITY";
-					myCommand.CommandType=CommandType.Text;
 					try {
-						object r=myCommand.ExecuteScalar();
+						object r=myCommand.Parameters["@ScopeIdentity"].Value;
 						id= int.Parse(r.ToString());
 					} catch (Exception e) {
 						NSCCommon.ShowError(e.ToString()+"\r\n SQL:"+myCommand.CommandText, "CommonSave: Error saving to " + TableName);
@@ -305,8 +304,8 @@ namespace AlbeDex
 			if (o==null) return "''";
 			if (o is bool) return (bool)o ? "'1'" : "'0'";
 			if (o is Enum) return "'"+((int)o).ToString()+"'";
-			if (o is DateTime) return "'"+((DateTime)o).ToString("MM/dd/yyyy HH:mm:ss")+"'";
-			string s=o.ToString();
+			if (o is DateTime) return "'"+((DateTime)o).ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)+"'";
+			string s=Convert.ToString(o, System.Globalization.CultureInfo.InvariantCulture);
 			s=s.Replace("'","''");
 			if (o is string) return "N'"+s+"'";
 			return "'"+s+"'";
@@ -319,7 +318,7 @@ namespace AlbeDex
 					object o=dr.GetValue(index);
 					if (o==DBNull.Value) {
 						if ((mf[i].FieldType.Name == "String")) o= "" ;
-						else o = 0;
+						else o = mf[i].FieldType.IsValueType ? Activator.CreateInstance(mf[i].FieldType) : null;
 					}
         
 					mf[i].SetValue(this, o);
@@ -511,7 +510,7 @@ namespace AlbeDex
 			if (conn==null) s="";
 
 			SqlCommand myCommand = new SqlCommand("select " + fieldName  + " from " + TableName + " where " + idField + " = " + idValue.ToString() , conn );	
-			dr=null;
+			SqlDataReader dr=null;
 			try {
 				CommandBehavior cm;
 				cm=CommandBehavior.SequentialAccess;
@@ -541,7 +540,7 @@ namespace AlbeDex
 			if (conn==null) size= 0;
 
 			SqlCommand myCommand = new SqlCommand("select " + fieldName  + " from " + TableName + " where " + idField + " = " + idValue.ToString() , conn );	
-			dr=null;
+			SqlDataReader dr=null;
 			try {
 				CommandBehavior cm;
 				cm=CommandBehavior.SequentialAccess;
@@ -649,7 +648,7 @@ namespace AlbeDex
 					// Execute the command.
 					myCommand3.ExecuteNonQuery();
 					startIndex += length;
-					size+=length;
+					size+=buffer.Length;
 
 					// Set the offset parameter.
 					oParam4.Value = startIndex;

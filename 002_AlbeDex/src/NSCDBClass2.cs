@@ -437,7 +437,7 @@ namespace AlbeDex
                         if (mf[i].FieldType.Name == "String")
                             o = "";
                         else
-                            o = 0;
+                            o = mf[i].FieldType.IsValueType ? Activator.CreateInstance(mf[i].FieldType) : null;
                     }
                     if (mf[i].FieldType == typeof(decimal))
                         o = decimal.Parse(o.ToString());
@@ -643,7 +643,7 @@ namespace AlbeDex
 
 
 
-            FieldInfo[] mf = type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
+            FieldInfo[] mf = Array.FindAll(type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public), f => f.DeclaringType != typeof(NSCDBClass2));
             string stype = "";
             for (int i = 0; i <= mf.Length - 1; i++)
             {
@@ -819,7 +819,7 @@ namespace AlbeDex
             // so we need to clean tham up
             if (conn != null)
             {
-                if (!leaveConnectionOpen)
+                if (!leaveConnectionOpen && conn != Connection)
                     NSCCommon.CloseSQLConnection(ref this.conn);
                 try
                 {
@@ -872,8 +872,8 @@ namespace AlbeDex
             }
 
 
-            //If load is a single shot, always close the connection after loading
-            if (!multi )
+            //If load is a single shot or found no row, always close the connection after loading
+            if (!multi || !loaded2)
             {
                 if (!leaveConnectionOpen && Connection == null)
                     NSCCommon.CloseSQLConnection(ref this.conn);
@@ -924,6 +924,7 @@ namespace AlbeDex
             }
             catch (Exception ex)
             {
+                NSCCommon.CloseSQLConnection(ref conn);
                 HandleError(ex.Message, ex.ToString() + cmd.CommandText, "GetDataReader: Error loading from " + TableName, "",  NSCDBAction.Load, ex);
             }
             return dr;
@@ -1101,7 +1102,7 @@ namespace AlbeDex
             cmd.CommandTimeout = TIMEOUT;
 
 
-            dr = null;
+            SqlDataReader dr = null;
             try
             {
 
@@ -1424,7 +1425,9 @@ namespace AlbeDex
                     }
                 }
 
-                sql += ") VALUES     (" + s + ")";
+                // SCOPE_IDENTITY in the insert's own batch is its id, not one that a trigger made.
+                sql += ") VALUES     (" + s + "); SET @ScopeIdentity = SCOPE_IDENTITY()";
+                ps.Add("@ScopeIdentity", SqlDbType.Int).Direction = ParameterDirection.Output;
                 cmd.CommandText = sql;
                 if (transaction != null)
                     cmd.Transaction = transaction;
@@ -1451,13 +1454,9 @@ namespace AlbeDex
 
                 if (saved && idField != "" && internals[GetType()].isIDReadOnly)
                 {
-                    cmd.CommandText = "select @@IDENTITY";
-                    cmd.CommandType = CommandType.Text;
-                    if (transaction != null)
-                        cmd.Transaction = transaction;
                     try
                     {
-                        object e = cmd.ExecuteScalar();
+                        object e = ps["@ScopeIdentity"].Value;
                         ident = int.Parse(e.ToString());
                     }
                     catch (Exception ex)
@@ -1571,7 +1570,7 @@ namespace AlbeDex
                     parmBytes.Value = buffer;
                     UpdateBlob.ExecuteNonQuery();
                     offset += bufferSize;
-                    rv += bufferSize;
+                    rv += buffer.Length;
                     parmOffset.Value = offset;
                     buffer = br.ReadBytes(bufferSize);
                 }

@@ -37,7 +37,8 @@ namespace AlbeDex {
 			if (inTextchange) return;
 			inTextchange =true;
 			string s = this.Text;
-			int p=  FindString(s);
+			// An item that is the text itself comes before a longer one that starts with it.
+			int p=  FindStringExact(s) >= 0 ? FindStringExact(s) : FindString(s);
 
 			if (p<0) {
 				this.Text =lastText;

@@ -342,13 +342,11 @@ namespace AlbeDex
             myQueryStringCollection.Add("x_encap_char", "\"");
             myQueryStringCollection.Add("x_relay_response", "FALSE");
 
-            cl.QueryString = myQueryStringCollection;
-
             TransResponse = "";
 
             try
             {
-                Byte[] b = cl.DownloadData(url);
+                Byte[] b = cl.UploadValues(url, "POST", myQueryStringCollection);
                 StringBuilder s = new StringBuilder();
                 foreach (Byte bb in b)
                 {
@@ -374,7 +372,7 @@ namespace AlbeDex
                 return false;
             }
 
-            Success = TransactionResponseList[0] == "1";
+            Success = TransactionResponseList.Count > 0 && TransactionResponseList[0] == "1";
             if (Success)
             {
                 AuthorizationCode = TransactionResponseList[(int)ResponseOrder.AuthorizationCode];
@@ -388,15 +386,15 @@ namespace AlbeDex
             Success = false;
             if (!validateInfo()) return false;
             if (ChargeMethod == ChargeMethods.CAPTURE_ONLY || ChargeMethod == ChargeMethods.NotSet)
-                NSCCommon.ShowError("Invalid charge method: " + ChargeMethod.ToString(), "AuthorizeNetCharge");
+            { NSCCommon.ShowError("Invalid charge method: " + ChargeMethod.ToString(), "AuthorizeNetCharge"); return false; }
             if (amount <= 0)
-                NSCCommon.ShowError("Invalid amount: " + amount.ToString(), "AuthorizeNetCharge");
+            { NSCCommon.ShowError("Invalid amount: " + amount.ToString(), "AuthorizeNetCharge"); return false; }
 
             NameValueCollection myQueryStringCollection = new NameValueCollection();
 
             myQueryStringCollection.Add("x_method", "CC");
             myQueryStringCollection.Add("x_type", ChargeMethodName);
-            myQueryStringCollection.Add("x_amount", amount.ToString());
+            myQueryStringCollection.Add("x_amount", amount.ToString(System.Globalization.CultureInfo.InvariantCulture));
             myQueryStringCollection.Add("x_card_num", FullCardNo);
             if (CVV2.Trim() != "") myQueryStringCollection.Add("x_card_code", CVV2);
 

@@ -1,8 +1,8 @@
 // Card gateway stand-in for NSCreditCard (the card gateway, a billing service, can't be had here).
 // It is a web proxy on 127.0.0.1: NSCreditCard reaches it through NSCreditCardSettings.WebProxy, its
 // HTTPS request to the gateway comes in as CONNECT and is answered here under a certificate of this
-// stand-in's own CA (make-certificate.sh makes both and has Mono trust the CA). It reads the request's
-// fields and answers in the gateway's delimited form, declining every charge unless a caller has asked
+// stand-in's own CA (make-certificate.sh makes both and has Mono trust the CA). It reads the fields that
+// the request posts in its body and answers in the gateway's delimited form, declining every charge unless a caller has asked
 // it to approve: GET http://127.0.0.1:<port>/approve (and /decline to go back).
 //
 //   mono CardGatewayStandIn.exe <port> <gateway.pfx>
@@ -52,14 +52,16 @@ namespace CardGatewayStandIn
                 using (client)
                 {
                     Stream stream = client.GetStream();
-                    string[] request = ReadHead(stream)[0].Split(' ');
+                    List<string> head = ReadHead(stream);
+                    string[] request = head[0].Split(' ');
                     if (request[0] == "CONNECT")
                     {
                         Write(stream, "HTTP/1.1 200 Connection established\r\n\r\n");
                         SslStream tls = new SslStream(stream);
                         tls.AuthenticateAsServer(certificate, false, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false);
                         stream = tls;
-                        request = ReadHead(stream)[0].Split(' ');
+                        head = ReadHead(stream);
+                        request = head[0].Split(' ');
                     }
                     string path = request[1];
                     if (path.EndsWith("/approve") || path.EndsWith("/decline"))
@@ -68,8 +70,7 @@ namespace CardGatewayStandIn
                         Respond(stream, approve ? "approving" : "declining");
                         return;
                     }
-                    int q = path.IndexOf('?');
-                    Respond(stream, Answer(HttpUtility.ParseQueryString(q < 0 ? "" : path.Substring(q + 1))));
+                    Respond(stream, Answer(HttpUtility.ParseQueryString(Body(stream, head))));
                 }
             }
             catch (Exception e)
@@ -141,6 +142,19 @@ namespace CardGatewayStandIn
             }
             if (lines.Count == 0) throw new IOException("no request");
             return lines;
+        }
+
+        /// <summary>The form that a POST carries, as long as its Content-Length says; empty for other requests.</summary>
+        static string Body(Stream s, List<string> head)
+        {
+            string length = head.Find(h => h.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase));
+            if (length == null) return "";
+            if (head.Exists(h => h.StartsWith("Expect: 100-continue", StringComparison.OrdinalIgnoreCase)))
+                Write(s, "HTTP/1.1 100 Continue\r\n\r\n");
+            byte[] body = new byte[int.Parse(length.Substring(15).Trim())];
+            for (int read = 0, n; read < body.Length; read += n)
+                if ((n = s.Read(body, read, body.Length - read)) == 0) throw new IOException("request body cut short");
+            return Encoding.ASCII.GetString(body);
         }
 
         static void Respond(Stream s, string body)

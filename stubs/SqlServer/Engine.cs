@@ -141,7 +141,19 @@ namespace SqlServerStandIn
                 SelectIntoVariables(t);
                 return;
             }
+            if (st.Keyword == "INSERT") RefuseRepeatedColumns(t);
             results.Add(Query(Translate(t), st.Keyword));
+        }
+
+        /// <summary>SQL Server refuses an INSERT whose column list names a column twice (SQLite would take it).</summary>
+        static void RefuseRepeatedColumns(List<Token> t)
+        {
+            int open = t.FindIndex(x => x.IsSymbol("("));
+            if (open < 0 || t.Take(open).Any(x => x.Is("VALUES") || x.Is("SELECT"))) return;
+            HashSet<string> seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            for (int k = open + 1; k < t.Count && !t[k].IsSymbol(")"); k++)
+                if (t[k].IsName && !seen.Add(t[k].Name))
+                    throw new SqlError(264, "The column name '" + t[k].Name + "' is specified more than once in the column list of an INSERT.");
         }
 
         static string Name(List<Token> t, int i)
@@ -435,6 +447,7 @@ namespace SqlServerStandIn
                 case "LEN": i = close; return "LENGTH(RTRIM(" + Translate(args[0]) + "))";
                 case "GETDATE": i = close; return "strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime')";
                 case "NEWID": i = close; return "lower(hex(randomblob(16)))";
+                case "SCOPE_IDENTITY": i = close; return "last_insert_rowid()";
                 case "FULLTEXTSERVICEPROPERTY": i = close; return "0";
                 case "TEXTPTR": i = close; return "CAST(CAST(rowid AS TEXT) AS BLOB)";
                 case "OBJECT_ID":

@@ -110,12 +110,15 @@ namespace Backend.Tests
         public void L16_ComboBoxCompletesTypedTextToAnItem()
         {
             NSComboBox c = new NSComboBox();
-            c.Items.AddRange(new object[] { "Apple", "Banana", "Cherry" });
+            c.Items.AddRange(new object[] { "Apple", "Banana", "Cherry", "Ban" });
             c.Text = "Ba";
             Assert.Equal("Banana", c.Text);
             Assert.Equal(1, c.NSSelectedIndex);
             c.Text = "Bx";
             Assert.Equal("Banana", c.Text);
+            c.SelectedIndex = 3;
+            Assert.Equal("Ban", c.Text);
+            Assert.Equal(3, c.NSSelectedIndex);
         }
 
         [Fact]

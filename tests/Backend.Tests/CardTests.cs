@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Net;
+using System.Threading;
 using AlbeDex;
 using Xunit;
 
@@ -42,10 +44,21 @@ namespace Backend.Tests
             Assert.False(card.AuthorizeAndCapture(10.5m));
             Assert.Equal("This transaction has been declined by the card gateway stand-in.", card.ResponseReasonText);
             Assert.Equal("2", card.TransactionResponseList[0]);
+
+            // A card of no brand, as SetMinimalInfo leaves it, is charged with no exception.
+            NSCreditCard minimal = new NSCreditCard();
+            minimal.SetMinimalInfo("4111111111111111", 11, DateTime.Today.Year + 2, "14155", "123");
+            minimal.SetGatewayInfo(NSCreditCardSettings.Login, NSCreditCardSettings.TransKey);
+            Assert.False(minimal.AuthorizeAndCapture(5));
             try
             {
                 Gateway_("approve");
-                Assert.True(card.AuthorizeAndCapture(10.5m));
+                // Under the program's Farsi culture the amount still goes with a decimal point.
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("fa-IR");
+                try { Assert.True(card.AuthorizeAndCapture(10.5m)); }
+                finally { Thread.CurrentThread.CurrentCulture = culture; }
+                Assert.Equal("10.5", card.TransactionResponseList[(int)NSCreditCard.ResponseOrder.Amount]);
                 Assert.Equal("98215551234", card.TransactionResponseList[(int)NSCreditCard.ResponseOrder.Phone]);
                 Assert.NotEqual("", card.AuthorizationCode);
                 string transaction = card.TransactionID;

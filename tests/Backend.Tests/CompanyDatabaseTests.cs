@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using AlbeDex;
 using SyreVan;
 using SyreVan.classes;
@@ -58,6 +59,11 @@ namespace Backend.Tests
             Assert.Equal(0, new CreateDB(Server.Address, db).createIniTables(script));
             DataTable notes = NSCCommon.RunSqlQuery(Server.ConnectionString(db), "select note from dbNotes order by id").Tables[0];
             Assert.Equal(new[] { "one!", "two!" }, notes.Rows.Cast<DataRow>().Select(r => (string)r[0]));
+
+            // A missing script is an error, after its two message boxes (opening and closing the file).
+            for (int i = 0; i < 2; i++)
+                UI.WhenShown<Form>(f => f.DialogResult = DialogResult.OK, f => f.GetType().Name == "MessageBoxForm" && f.DialogResult == DialogResult.None);
+            Assert.NotEqual(0, new CreateDB(Server.Address, db).createIniTables(script + ".missing"));
         }
 
         [Fact]

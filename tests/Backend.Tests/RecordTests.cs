@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using AlbeDex;
 using AlbeDex.Templates;
 using Xunit;
@@ -16,6 +18,8 @@ namespace Backend.Tests
         public int personid;
         public string name;
         public DateTime born;
+        public decimal balance;
+        public string notes;
 
         public bool Delete()
         {
@@ -56,21 +60,35 @@ namespace Backend.Tests
         public void L13_TemplateRecordInsertsLoadsUpdatesDeletesAndKeepsABlob()
         {
             string cs = Server.ConnectionString(Server.NewCompany("Records"));
-            NSCCommon.RunSqlNonQuery(cs, "CREATE TABLE dbuserstest2 (personid int IDENTITY(1,1) NOT NULL PRIMARY KEY, name nvarchar(50) NOT NULL, born datetime NOT NULL, picture image NULL)");
+            NSCCommon.RunSqlNonQuery(cs, "CREATE TABLE dbuserstest2 (personid int IDENTITY(1,1) NOT NULL PRIMARY KEY, name nvarchar(50) NOT NULL, born datetime NULL, balance decimal(18, 2) NULL, Notes ntext NULL, picture image NULL)");
             Settings.ConnectionString = cs;
 
-            UserRecord u = new UserRecord { name = "Sara", born = new DateTime(1990, 5, 6) };
-            Assert.True(u.Save());
+            // Saved under the program's Farsi culture, whose decimal separator is "/".
+            UserRecord u = new UserRecord { name = "Sara", born = new DateTime(1990, 5, 6), balance = 12.5m, notes = "long text" };
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("fa-IR");
+            try { Assert.True(u.Save()); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
             Assert.True(u.personid > 0);
+            Assert.Equal(12.5m, u.balance);
 
             UserRecord loaded = new UserRecord();
             Assert.True(loaded.Load("where name = N'sara'", false));
             Assert.Equal(u.personid, loaded.personid);
             Assert.Equal(new DateTime(1990, 5, 6), loaded.born);
+
+            // Many rows, one of them with NULLs, and a text column read while they are walked.
+            NSCCommon.RunSqlNonQuery(cs, "INSERT INTO dbuserstest2 (name) VALUES (N'Reza')");
+            List<string> rows = new List<string>();
+            UserRecord many = new UserRecord();
+            for (bool more = many.Load("order by personid", true); more; more = many.LoadNext())
+                rows.Add(many.name + ": " + many.LoadText("notes"));
+            Assert.Equal(new[] { "Sara: long text", "Reza: " }, rows);
+
             loaded.name = "Sara B";
             Assert.True(loaded.Save());
             Assert.Equal("Sara B", loaded.LoadText("name"));
-            Assert.Equal(1, NSCCommon.RunSqlScalar(cs, "select count(*) from dbuserstest2"));
+            Assert.Equal(2, NSCCommon.RunSqlScalar(cs, "select count(*) from dbuserstest2"));
 
             AssertBlobsComeBackAsSaved(loaded.SaveToBlob, loaded.LoadFromBlob);
 
@@ -108,7 +126,10 @@ namespace Backend.Tests
             List<string> titles = new List<string>();
             Charge many = new Charge();
             for (bool more = many.Load("order by title", null, true); more; more = many.LoadNext())
+            {
                 titles.Add(many.title);
+                many.LoadFromBlob("picture", new MemoryStream());
+            }
             Assert.Equal(new[] { "rent", "rent", "water" }, titles);
 
             Charge refused = new Charge { title = "refused" };
@@ -118,6 +139,7 @@ namespace Backend.Tests
             Charge inTransaction = new Charge { title = "undone" };
             Assert.True(inTransaction.InitTransaction(IsolationLevel.ReadCommitted, null));
             Assert.True(inTransaction.Save());
+            Assert.True(inTransaction.Load(inTransaction.id) && inTransaction.Load(inTransaction.id));
             Assert.True(new Charge().Load(1) && inTransaction.Delete());
             GetTransaction(inTransaction).Rollback();
             Assert.Equal(3, NSCCommon.RunSqlScalar(cs, "select count(*) from dbCharges"));
@@ -126,6 +148,28 @@ namespace Backend.Tests
             Assert.True(again.Delete());
             Assert.Equal(new[] { "delete 3", "delete 2" }, events.Skip(events.Count - 2));
             Assert.Equal(1, NSCCommon.RunSqlScalar(cs, "select count(*) from dbCharges"));
+
+            NSCCommon.RunSqlNonQuery(cs, "insert into dbCharges (title) values (N'unpaid')");
+            Charge unpaid = new Charge();
+            Assert.True(unpaid.Load("where title = N'unpaid'", null));
+            Assert.False(unpaid.paid);
+
+            // A GetDataReader that fails (its command is given the transaction of another connection) gives
+            // its connection back: with a pool of two, one held by the transaction, loading still works.
+            Charge.Initialize(cs + "Max Pool Size=2;Connect Timeout=2;");
+            Charge held = new Charge();
+            Assert.True(held.InitTransaction(IsolationLevel.ReadCommitted, null));
+            NSCCommon.OpenConnectionDefaultRetryTimes = 0;
+            try
+            {
+                Assert.Null(held.GetDataReader("select {0} from {1}", null));
+                Assert.True(new Charge().Load(1));
+            }
+            finally
+            {
+                NSCCommon.OpenConnectionDefaultRetryTimes = -1;
+                GetTransaction(held).Rollback();
+            }
         }
 
         [Fact]

@@ -52,6 +52,25 @@ namespace Backend.Tests
             Assert.False(NSCCommon.CanOpenSQLConnection(Server.ConnectionString("NoSuchCompany"), 1, out error));
             Assert.Contains("NoSuchCompany", error);
             Assert.Equal("Data Source=x;Password=*****;User ID=sa", NSCCommon.HidePassword("Data Source=x;Password=%%%%%;User ID=sa"));
+
+            // In a web app ShowError throws; the failed statement's connection is still given back to a pool of one.
+            string pooled = cs + "Max Pool Size=1;Connect Timeout=2;";
+            NSCCommon.DontShowErrors = false;
+            NSCCommon.IsWebApp = true;
+            NSCCommon.OpenConnectionDefaultRetryTimes = 0;
+            try
+            {
+                Assert.Throws<System.Exception>(() => NSCCommon.RunSqlScalar(pooled, "select x from dbNothing"));
+                Assert.Throws<System.Exception>(() => NSCCommon.RunSqlNonQuery(pooled, "delete from dbNothing"));
+                Assert.Throws<System.Exception>(() => NSCCommon.RunSqlQuery(pooled, "select x from dbNothing"));
+                Assert.Equal(2, NSCCommon.RunSqlScalar(pooled, "select count(*) from dbItems"));
+            }
+            finally
+            {
+                NSCCommon.IsWebApp = false;
+                NSCCommon.DontShowErrors = true;
+                NSCCommon.OpenConnectionDefaultRetryTimes = -1;
+            }
         }
     }
 }
