@@ -36,17 +36,9 @@ namespace SyreVan.classes
 						try
 						{
 							service.Stop();
-							while(service.Status!= ServiceControllerStatus.Stopped)
-							{
-								System.Threading.Thread.Sleep(350);
-								service.Refresh();
-							}
+							service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMinutes(1));
 							service.Start();
-							while(service.Status!= ServiceControllerStatus.Running)
-							{
-								System.Threading.Thread.Sleep(350);
-								service.Refresh();
-							}
+							service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMinutes(1));
 							stopNum += 1;
 						}
 						catch(Exception e)
@@ -69,9 +61,11 @@ namespace SyreVan.classes
                 DirectoryInfo myDirInfo = new DirectoryInfo(path);
 
                 DirectorySecurity dSecurity = myDirInfo.GetAccessControl();
-                NTAccount everyoneNT = new SecurityIdentifier(WellKnownSidType.WorldSid, null).Translate(typeof(NTAccount)) as NTAccount;
 
-                dSecurity.AddAccessRule(new FileSystemAccessRule(everyoneNT.ToString(), FileSystemRights.FullControl, AccessControlType.Allow));
+                // The SQL Server service writes the database files here: its own account gets the rights.
+                foreach (ServiceController service in ServiceController.GetServices())
+                    if (service.ServiceName == "MSSQLSERVER" || service.ServiceName.StartsWith("MSSQL$"))
+                        dSecurity.AddAccessRule(new FileSystemAccessRule(@"NT SERVICE\" + service.ServiceName, FileSystemRights.FullControl, AccessControlType.Allow));
                 myDirInfo.SetAccessControl(dSecurity);
             }
         }
@@ -720,10 +714,10 @@ SET QUOTED_IDENTIFIER ON
 GO
 CREATE FUNCTION [dbo].[MinDecimal]
 (
-	@p1  decimal,
-	@p2  decimal
+	@p1  decimal(18, 4),
+	@p2  decimal(18, 4)
 )
-RETURNS decimal
+RETURNS decimal(18, 4)
 AS
 BEGIN
    return (case when (@p1 < @p2) then @p1 else @p2 end)
@@ -736,10 +730,10 @@ SET QUOTED_IDENTIFIER ON
 GO
 CREATE FUNCTION [dbo].[MaxDecimal]
 (
-	@p1  decimal,
-	@p2  decimal
+	@p1  decimal(18, 4),
+	@p2  decimal(18, 4)
 )
-RETURNS decimal
+RETURNS decimal(18, 4)
 AS
 BEGIN
    return (case when (@p1 > @p2) then @p1 else @p2 end)
@@ -1511,7 +1505,7 @@ GO
 ALTER TABLE [dbo].[dbCheckRec] ADD  CONSTRAINT [DF_dbCheckRec_returned]  DEFAULT ((0)) FOR [returned]
 GO
 /****** Object:  Default [DF_dbCheckRec_ReturnedDate]    Script Date: 07/18/2011 15:09:27 ******/
-ALTER TABLE [dbo].[dbCheckRec] ADD  CONSTRAINT [DF_dbCheckRec_ReturnedDate]  DEFAULT (((1900)/(1))/(1)) FOR [ReturnedDate]
+ALTER TABLE [dbo].[dbCheckRec] ADD  CONSTRAINT [DF_dbCheckRec_ReturnedDate]  DEFAULT ('1900/1/1') FOR [ReturnedDate]
 GO
 /****** Object:  Default [DF_dbCheckRec_BankId]    Script Date: 07/18/2011 15:09:27 ******/
 ALTER TABLE [dbo].[dbCheckRec] ADD  CONSTRAINT [DF_dbCheckRec_BankId]  DEFAULT ((0)) FOR [BankId]
@@ -1520,7 +1514,7 @@ GO
 ALTER TABLE [dbo].[dbCheckRec] ADD  CONSTRAINT [DF_dbCheckRec_InBank]  DEFAULT ((0)) FOR [InBank]
 GO
 /****** Object:  Default [DF_dbCheckRec_InBankDate]    Script Date: 07/18/2011 15:09:27 ******/
-ALTER TABLE [dbo].[dbCheckRec] ADD  CONSTRAINT [DF_dbCheckRec_InBankDate]  DEFAULT (((1900)/(1))/(1)) FOR [InBankDate]
+ALTER TABLE [dbo].[dbCheckRec] ADD  CONSTRAINT [DF_dbCheckRec_InBankDate]  DEFAULT ('1900/1/1') FOR [InBankDate]
 GO
 /****** Object:  Default [DF__dbCheckRe__FromP__32816A03]    Script Date: 07/18/2011 15:09:27 ******/
 ALTER TABLE [dbo].[dbCheckRec] ADD  DEFAULT ((0)) FOR [FromPerson]
@@ -1676,7 +1670,7 @@ GO
 ALTER TABLE [dbo].[dbCheckPay] ADD  CONSTRAINT [DF_dbCheckPay_Returned]  DEFAULT ((0)) FOR [Returned]
 GO
 /****** Object:  Default [DF_dbCheckPay_ReturnedDate]    Script Date: 07/18/2011 15:09:31 ******/
-ALTER TABLE [dbo].[dbCheckPay] ADD  CONSTRAINT [DF_dbCheckPay_ReturnedDate]  DEFAULT (((1900)/(1))/(1)) FOR [ReturnedDate]
+ALTER TABLE [dbo].[dbCheckPay] ADD  CONSTRAINT [DF_dbCheckPay_ReturnedDate]  DEFAULT ('1900/1/1') FOR [ReturnedDate]
 GO
 /****** Object:  Default [DF__dbCheckPa__ToPer__318D45CA]    Script Date: 07/18/2011 15:09:31 ******/
 ALTER TABLE [dbo].[dbCheckPay] ADD  DEFAULT ((0)) FOR [ToPerson]
