@@ -181,7 +181,15 @@ namespace Backend.Tests
             string executable = Path.GetFileNameWithoutExtension(Application.ExecutablePath);
             Assert.StartsWith(Path.Combine(folder, executable + "_"), Server.Field<TextBox>(f, "cBackupPath").Text);
             Assert.Equal(folder, Server.Field<TextBox>(f, "cRestorePath").Text);
+
+            // Restoring, the field holds the folder itself, which closing keeps as it is.
+            Directory.CreateDirectory(folder);
+            UI.AnswerMessages(DialogResult.OK);
+            Server.Field<CheckBox>(f, "cRemember").Checked = true;
+            Server.Field<RadioButton>(f, "cRestore").Checked = true;
             f.Close();
+            AccountantSettings.Load("");
+            Assert.Equal(folder, AccountantSettings.BackupDefaultPath);
         }
     }
 }

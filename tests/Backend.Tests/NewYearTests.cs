@@ -23,8 +23,9 @@ namespace Backend.Tests
             string bin = Path.GetDirectoryName(Application.ExecutablePath);
             foreach (string f in Directory.GetFiles(bin).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe") || f.EndsWith(".config")))
                 File.Copy(f, Path.Combine(folder, Path.GetFileName(f)));
-            File.WriteAllText(Path.Combine(folder, "Instances.xml"),
-                "[{\"Id\":5,\"Name\":\"Year company\",\"ConnStr\":\"" + Server.ConnectionString(db) + "\",\"IsDefault\":false}]");
+            // The database entry stands last, with no ';' after it.
+            File.WriteAllText(Path.Combine(folder, "Instances.xml"), "[{\"Id\":5,\"Name\":\"Year company\",\"ConnStr\":\"Data Source="
+                + Server.Address + ";User ID=sa;Password=%%%%%;Initial Catalog=" + db + "\",\"IsDefault\":false}]");
 
             Process p = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(folder, "Backup.exe") + "\" newyear instanceid=5 UserId=3") { UseShellExecute = false });
             Assert.True(p.WaitForExit(60000));

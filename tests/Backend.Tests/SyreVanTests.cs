@@ -29,6 +29,7 @@ namespace Backend.Tests
             clInstance beta = saved.Find(i => i.Id == b);
             Assert.Equal("Beta 2", beta.Name);
             Assert.Equal("betadb", beta.DBName);
+            Assert.Equal("gammadb", new clInstance { ConnStr = "Data Source=127.0.0.1;Initial Catalog=GammaDb" }.DBName);
             Assert.Equal("data source=127.0.0.1;database = master;user id=sa;password=<db-password>;", beta.GetConnectionString("master", true));
 
             clInstance listed = list.Instances.Find(i => i.Id == b);

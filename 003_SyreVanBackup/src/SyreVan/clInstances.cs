@@ -23,7 +23,7 @@ namespace SyreVan
         {
             get
             {
-                string s = ConnStr.ToLower().Replace(" ", "");
+                string s = ConnStr.ToLower().Replace(" ", "") + ";";
                 if (s.Contains("database="))
                 {
                     return s.Substring(s.IndexOf("database=") + 9, s.IndexOf(';', s.IndexOf("database=")) - s.IndexOf("database=") - 9);

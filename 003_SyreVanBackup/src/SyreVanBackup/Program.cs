@@ -28,8 +28,8 @@ namespace SyreVanBackup
                 FileSystemAccessRule ifAccessRule = new FileSystemAccessRule(identity, FileSystemRights.FullControl,
                     InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
                     PropagationFlags.InheritOnly, AccessControlType.Allow);
-                DirectorySecurity ifds = new DirectorySecurity();
-                ifds.SetAccessRule(accessRule);
+                DirectorySecurity ifds = Directory.GetAccessControl(Path.GetDirectoryName(Application.ExecutablePath));
+                ifds.AddAccessRule(ifAccessRule);
                 Directory.SetAccessControl(Path.GetDirectoryName(Application.ExecutablePath), ifds);
             }
 

@@ -13,8 +13,10 @@ namespace SyreVanBackup
     {
         private void SetDefaultPath()
         {
-            // Stores the folder of whichever path field is active and writes the settings file.
-            SyreVan.AccountantSettings.BackupDefaultPath = Path.GetDirectoryName(cBackup.Checked ? cBackupPath.Text.Trim() : cRestorePath.Text.Trim());
+            // Stores the folder of whichever path field is active (the field itself when it holds a
+            // folder, or is empty) and writes the settings file.
+            string path = cBackup.Checked ? cBackupPath.Text.Trim() : cRestorePath.Text.Trim();
+            SyreVan.AccountantSettings.BackupDefaultPath = path == "" || Directory.Exists(path) ? path : Path.GetDirectoryName(path);
             AccountantSettings.Save(AccountantSettings.DefaultSavePath());
         }
         private int result = 0;

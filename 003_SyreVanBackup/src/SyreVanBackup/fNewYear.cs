@@ -35,7 +35,7 @@ namespace SyreVanBackup
             try
             {
                 Application.DoEvents();
-                string basestring = instance.ConnStr.Replace(" ","").ToLower();
+                string basestring = instance.ConnStr.Replace(" ","").ToLower() + ";";
                 string basestringWithPass = instance.ConnStr;
                 if (basestring.Contains("database="))
                 {
@@ -94,7 +94,7 @@ WHERE sd.name = '" + dbname.Replace("'", "''") + @"' ")
 
                             resPath.Add(newPath);
 
-                            File.Copy(row[0].ToString(), newPath);
+                            File.Copy(row[0].ToString(), newPath, true);
                             Application.DoEvents();
                         }
                         done = true;
@@ -114,21 +114,20 @@ WHERE sd.name = '" + dbname.Replace("'", "''") + @"' ")
 
                 if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                 {
-                    SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                    NTAccount everyoneAccount = (everyone.Translate(typeof(NTAccount)) as NTAccount);
-                    string identity = everyoneAccount.ToString();
+                    // The user who copied the files and attaches them gets the rights, beside those the folder has.
+                    string identity = System.Environment.UserDomainName + "\\" + System.Environment.UserName;
                     Application.DoEvents();
                     FileSystemAccessRule accessRule = new FileSystemAccessRule(identity, FileSystemRights.FullControl, AccessControlType.Allow);
-                    DirectorySecurity ds = new DirectorySecurity();
-                    ds.SetAccessRule(accessRule);
+                    DirectorySecurity ds = Directory.GetAccessControl(Path.GetDirectoryName(resPath[0]));
+                    ds.AddAccessRule(accessRule);
                     Directory.SetAccessControl(Path.GetDirectoryName(resPath[0]), ds);
                     Application.DoEvents();
                     FileSystemAccessRule ifAccessRule = new FileSystemAccessRule(identity, FileSystemRights.FullControl,
                         InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
                         PropagationFlags.InheritOnly, AccessControlType.Allow);
 
-                    DirectorySecurity ifds = new DirectorySecurity();
-                    ifds.SetAccessRule(accessRule);
+                    DirectorySecurity ifds = Directory.GetAccessControl(Path.GetDirectoryName(resPath[0]));
+                    ifds.AddAccessRule(ifAccessRule);
                     Directory.SetAccessControl(Path.GetDirectoryName(resPath[0]), ifds);
                 }
                 Application.DoEvents();
@@ -141,9 +140,13 @@ WHERE sd.name = '" + dbname.Replace("'", "''") + @"' ")
                 query = query.TrimEnd(',');
                 query += " FOR ATTACH " ;
                 string[] stg = connectionStringMaster.Replace("  ", " ").Split('=',';');
-                string serverName = stg[Array.FindIndex(stg, c => c.ToLower().Trim() == "data source") + 1];
+                string serverName = stg[Array.FindIndex(stg, c => c.ToLower().Trim() == "data source" || c.ToLower().Trim() == "server") + 1];
 
-                NSCCommon.RunSqlNonQuery("Data Source="+ serverName + "; Initial Catalog=master;Trusted_Connection=True;", string.Format(query, newDbName.Replace("]", "]]")));
+                if (NSCCommon.RunSqlNonQuery("Data Source="+ serverName + "; Initial Catalog=master;Trusted_Connection=True;", string.Format(query, newDbName.Replace("]", "]]"))) == -10)
+                {
+                    Cancel();
+                    return;
+                }
 
                 Application.DoEvents();
                 string[] str = Environment.GetCommandLineArgs();
