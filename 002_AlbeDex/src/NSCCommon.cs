@@ -227,10 +227,12 @@ namespace AlbeDex
             }
             catch (Exception ex)
             {
-                CloseSQLConnection(ref conn);
                 ShowError("Error running command '" + Sql + "' on connection string; '" + HidePassword(ConnString) + "'\r\n" + ex.ToString(), "RunSqlScalar");
             }
-            CloseSQLConnection(ref conn);
+            finally
+            {
+                CloseSQLConnection(ref conn);
+            }
 
             return o;
         }
@@ -307,14 +309,15 @@ namespace AlbeDex
             }
             catch (Exception ex)
             {
-                CloseSQLConnection(ref conn);
                 if (showMessage)
                     ShowError("Error running command '" + Sql + "' on connection string; '" + HidePassword(ConnString) + "'\r\n" + ex.ToString(), "RunSqlNonQuery");
                 exception = ex;
                 o = -10;
             }
-
-            CloseSQLConnection(ref conn);
+            finally
+            {
+                CloseSQLConnection(ref conn);
+            }
 
             return o;
         }
@@ -374,13 +377,14 @@ namespace AlbeDex
             }
             catch (Exception ex)
             {
-                da.Dispose();
-                CloseSQLConnection(ref conn);
                 ShowError("Error running command '" + Sql + "' on connection string; '" + HidePassword(ConnString) + "'\r\n" + ex.ToString(), "RunSqlQuery");
                 ds = null;
             }
-            da.Dispose();
-            CloseSQLConnection(ref conn);
+            finally
+            {
+                da.Dispose();
+                CloseSQLConnection(ref conn);
+            }
             return ds;
         }
 
@@ -429,13 +433,14 @@ namespace AlbeDex
             }
             catch (Exception ex)
             {
-                da.Dispose();
-                CloseSQLConnection(ref conn);
                 ShowError("Error running command '" + SprocName + "' on connection string; '" + HidePassword(ConnString) + "'\r\n" + ex.ToString(), "RunSqlQuery");
                 ds = null;
             }
-            da.Dispose();
-            CloseSQLConnection(ref conn);
+            finally
+            {
+                da.Dispose();
+                CloseSQLConnection(ref conn);
+            }
             return ds;
         }
 
@@ -786,10 +791,12 @@ namespace AlbeDex
             }
             catch (Exception ex)
             {
-                CloseOleDbConnection(ref conn);
                 ShowError("Error running command '" + Sql + "' on connection string; '" + HidePassword(ConnString) + "'\r\n" + ex.ToString(), "RunOleDbScalar");
             }
-            CloseOleDbConnection(ref conn);
+            finally
+            {
+                CloseOleDbConnection(ref conn);
+            }
 
             return o;
         }
@@ -807,12 +814,13 @@ namespace AlbeDex
             }
             catch (Exception ex)
             {
-                CloseOleDbConnection(ref conn);
                 ShowError("Error running command '" + Sql + "' on connection string; '" + HidePassword(ConnString) + "'\r\n" + ex.ToString(), "RunOleDbNonQuery");
                 o = -10;
             }
-
-            CloseOleDbConnection(ref conn);
+            finally
+            {
+                CloseOleDbConnection(ref conn);
+            }
 
             return o;
         }

@@ -38,7 +38,8 @@ namespace AlbeDex {
 			inTextchange =true;
 			string s = this.Text;
 			// An item that is the text itself comes before a longer one that starts with it.
-			int p=  FindStringExact(s) >= 0 ? FindStringExact(s) : FindString(s);
+			int p=  FindStringExact(s);
+			if (p<0) p=  FindString(s);
 
 			if (p<0) {
 				this.Text =lastText;

@@ -2,8 +2,8 @@
 // It is a web proxy on 127.0.0.1: NSCreditCard reaches it through NSCreditCardSettings.WebProxy, its
 // HTTPS request to the gateway comes in as CONNECT and is answered here under a certificate of this
 // stand-in's own CA (make-certificate.sh makes both and has Mono trust the CA). It reads the fields that
-// the request posts in its body and answers in the gateway's delimited form, declining every charge unless a caller has asked
-// it to approve: GET http://127.0.0.1:<port>/approve (and /decline to go back).
+// the request posts in its body and answers in the gateway's delimited form, declining every charge
+// unless a caller has asked it to approve: GET http://127.0.0.1:<port>/approve (and /decline to go back).
 //
 //   mono CardGatewayStandIn.exe <port> <gateway.pfx>
 using System;
