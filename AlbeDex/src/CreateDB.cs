@@ -76,13 +76,13 @@ namespace AlbeDex
 
 			//creating a server connection. 
 			string connString="Data Source= " + dataSource + "; Integrated Security=SSPI" ;
-			SqlConnection conn1 = new SqlConnection(connString) ;
+			SqlConnection serverConnection = new SqlConnection(connString) ;
 			SqlCommand command= new SqlCommand();
 			command.CommandTimeout=NSCDBClass2.TIMEOUT;
 			int ret=0;
 			try {
-				conn1.Open();
-				command.Connection = conn1;
+				serverConnection.Open();
+				command.Connection = serverConnection;
 				command.CommandType = CommandType.Text;
 
 				command.CommandText=@"IF not EXISTS (SELECT 1 FROM sysdatabases (NOLOCK) WHERE name = @dbName )
@@ -100,8 +100,8 @@ namespace AlbeDex
 				ret=1; //Error.
 			} finally {
 				command.Dispose();
-				conn1.Close();
-				conn1.Dispose();
+				serverConnection.Close();
+				serverConnection.Dispose();
 			}
 			return ret;
 		}
@@ -144,13 +144,13 @@ namespace AlbeDex
 			string[] sqlCommands=Regex.Split(sqlCommandPlus, @"^\s*GO\s*$", RegexOptions.Multiline);
 
 			//for each sql command ...
-			foreach(string s1 in sqlCommands) {
-				if (s1.Trim()==""){
+			foreach(string sqlCommand in sqlCommands) {
+				if (sqlCommand.Trim()==""){
 					continue;
 				}
 
 				//run it.
-				r=runCommand(s1);
+				r=runCommand(sqlCommand);
 
 				//if error return that error.
 				if (r!=0) return r; //return the error.

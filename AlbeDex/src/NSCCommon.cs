@@ -114,34 +114,34 @@ namespace AlbeDex
 
                     if (!IsWebApp)
                     {
-                        NSMessageBoxForm btc = new NSMessageBoxForm();
+                        NSMessageBoxForm retryBox = new NSMessageBoxForm();
                         if (NSCCommon.Language == Languages.Farsi)
                         {
                            
-                            btc.Design("امکان اتصال به بانک اطلاعاتی وجود ندارد.:\r\n" + HidePassword(connectionString) + "\r\nتلاش مجدد در  " + seconds.ToString() + " ثانیه...\r\n\r\n\r\n", "خطا در اتصال به بانک اطلاعاتی", MessageBoxButtons.RetryCancel, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
+                            retryBox.Design("امکان اتصال به بانک اطلاعاتی وجود ندارد.:\r\n" + HidePassword(connectionString) + "\r\nتلاش مجدد در  " + seconds.ToString() + " ثانیه...\r\n\r\n\r\n", "خطا در اتصال به بانک اطلاعاتی", MessageBoxButtons.RetryCancel, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
                             
                         }
                         else
-                            btc.Design("عدم ارتباط با پایگاه داده ها:\r\n" + HidePassword(connectionString) + "\r\nTrying again in " + seconds.ToString() + " seconds...\r\n\r\n\r\n" + ex.ToString(), "Error connecting to database", MessageBoxButtons.RetryCancel, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
-                        btc.TopMost = true;
-                        btc.Show();
+                            retryBox.Design("عدم ارتباط با پایگاه داده ها:\r\n" + HidePassword(connectionString) + "\r\nTrying again in " + seconds.ToString() + " seconds...\r\n\r\n\r\n" + ex.ToString(), "Error connecting to database", MessageBoxButtons.RetryCancel, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
+                        retryBox.TopMost = true;
+                        retryBox.Show();
                         for (int i = 0; i < seconds * 2; i++)
                         {
                             Application.DoEvents();
-                            if (btc.DialogResult == DialogResult.Cancel)
+                            if (retryBox.DialogResult == DialogResult.Cancel)
                             {
-                                btc.Close();
+                                retryBox.Close();
                                 return conn;
                             }
-                            else if (btc.DialogResult == DialogResult.Retry)
+                            else if (retryBox.DialogResult == DialogResult.Retry)
                             {
-                                btc.Close();
+                                retryBox.Close();
                                 index--;
                                 break;
                             }
                             System.Threading.Thread.Sleep(500);
                         }
-                        btc.Close();
+                        retryBox.Close();
                     }
                     else
                     {
@@ -699,30 +699,30 @@ namespace AlbeDex
 
                     if (!IsWebApp)
                     {
-                        NSMessageBoxForm btc = new NSMessageBoxForm();
+                        NSMessageBoxForm retryBox = new NSMessageBoxForm();
                         if (NSCCommon.Language == Languages.Farsi)
-                            btc.Design("امکان اتصال به بانک اطلاعاتی وجود ندارد.:\r\n" + HidePassword(connectionString) + "\r\nتلاش مجدد در  " + seconds.ToString() + " ثانیه...\r\n\r\n\r\n" + ex.ToString(), "خطا در اتصال به بانک اطلاعاتی", MessageBoxButtons.RetryCancel, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
+                            retryBox.Design("امکان اتصال به بانک اطلاعاتی وجود ندارد.:\r\n" + HidePassword(connectionString) + "\r\nتلاش مجدد در  " + seconds.ToString() + " ثانیه...\r\n\r\n\r\n" + ex.ToString(), "خطا در اتصال به بانک اطلاعاتی", MessageBoxButtons.RetryCancel, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
                         else
-                            btc.Design("Could not connect to database:\r\n" + HidePassword(connectionString) + "\r\nTrying again in " + seconds.ToString() + " seconds...\r\n\r\n\r\n" + ex.ToString(), "Error connecting to database", MessageBoxButtons.RetryCancel, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
-                        btc.TopMost = true;
-                        btc.Show();
+                            retryBox.Design("Could not connect to database:\r\n" + HidePassword(connectionString) + "\r\nTrying again in " + seconds.ToString() + " seconds...\r\n\r\n\r\n" + ex.ToString(), "Error connecting to database", MessageBoxButtons.RetryCancel, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
+                        retryBox.TopMost = true;
+                        retryBox.Show();
                         for (int i = 0; i < seconds * 2; i++)
                         {
                             Application.DoEvents();
-                            if (btc.DialogResult == DialogResult.Cancel)
+                            if (retryBox.DialogResult == DialogResult.Cancel)
                             {
-                                btc.Close();
+                                retryBox.Close();
                                 return conn;
                             }
-                            else if (btc.DialogResult == DialogResult.Retry)
+                            else if (retryBox.DialogResult == DialogResult.Retry)
                             {
-                                btc.Close();
+                                retryBox.Close();
                                 index--;
                                 break;
                             }
                             System.Threading.Thread.Sleep(500);
                         }
-                        btc.Close();
+                        retryBox.Close();
                     }
                     else
                     {

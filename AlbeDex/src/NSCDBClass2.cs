@@ -154,7 +154,7 @@ namespace AlbeDex
         /// <param name="connectionString"></param>
         /// <param name="tableName"></param>
         /// <param name="idField"></param>
-        protected static void Initialize(Type type,  string connectionString1, string tableName1, string idField1)
+        protected static void Initialize(Type type,  string connectionString, string tableName, string idField)
         {
             if (!internals.ContainsKey(type))
             {
@@ -162,9 +162,9 @@ namespace AlbeDex
             }
             NSDBClassInternal inte = internals[type];
 
-            inte.connectionString = connectionString1;
-            inte.tableName = tableName1;
-            inte._idField = idField1;
+            inte.connectionString = connectionString;
+            inte.tableName = tableName;
+            inte._idField = idField;
 
             getFields(inte);
             inte.initialized = true;
@@ -811,7 +811,7 @@ namespace AlbeDex
                     return false;
             }
             MakeEmpty();
-            bool loaded2 = false;
+            bool loaded = false;
             Type type = this.GetType();
 
             //The first time the code executes, if we previoulsy wasa a multi load,
@@ -838,7 +838,7 @@ namespace AlbeDex
             }
 
             if (conn == null)
-                loaded2 = false;
+                loaded = false;
 
             SqlCommand cmd = new SqlCommand("select " +
                 (distinct ? " distinct": "") 
@@ -856,10 +856,10 @@ namespace AlbeDex
                 if (dr.Read())
                 {
                     loadFields(dr, mf);
-                    loaded2 = true;
+                    loaded = true;
                 }
 
-                if (!multi || !loaded2)
+                if (!multi || !loaded)
                 {
                     dr.Close();
                     dr = null;
@@ -873,15 +873,15 @@ namespace AlbeDex
 
 
             //If load is a single shot or found no row, always close the connection after loading
-            if (!multi || !loaded2)
+            if (!multi || !loaded)
             {
                 if (!leaveConnectionOpen && Connection == null)
                     NSCCommon.CloseSQLConnection(ref this.conn);
             }
-            if (loaded2)
+            if (loaded)
                 if (OnLoaded != null)
                     OnLoaded(this, null);
-            return loaded2;
+            return loaded;
         }
 
         public void EndMultiLoad()
@@ -936,19 +936,19 @@ namespace AlbeDex
         /// <returns></returns>
         public bool Fill(SqlDataReader dr)
         {
-            bool loaded2 = false;
+            bool loaded = false;
             try
             {
                 Type type = this.GetType();
                 FieldInfo[] mf = type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
                 loadFields(dr, mf);
-                loaded2 = true;
+                loaded = true;
             }
             catch (Exception ex)
             {
                 HandleError(ex.Message,ex.ToString(), "CommonLoad12: Error filling from " + TableName, "",  NSCDBAction.Load, ex);
             }
-            return loaded2;
+            return loaded;
         }
 
         /// <summary>
@@ -996,14 +996,14 @@ namespace AlbeDex
             MakeEmpty();
             if (conn == null || dr == null)
                 return false;
-            bool loaded2 = false;
+            bool loaded = false;
             Type type = this.GetType();
             FieldInfo[] mf = type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
 
             if ((dr.Read()))
             {
                 loadFields(dr, mf);
-                loaded2 = true;
+                loaded = true;
                 if (OnLoaded != null)
                     OnLoaded(this, null);
             }
@@ -1014,7 +1014,7 @@ namespace AlbeDex
                     NSCCommon.CloseSQLConnection(ref this.conn);
                 dr = null;
             }
-            return loaded2;
+            return loaded;
         }
 
         /// <summary>

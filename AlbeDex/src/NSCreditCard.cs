@@ -304,7 +304,7 @@ namespace AlbeDex
             return res.ToString();
         }
 
-        private bool SendChargeRequest(NameValueCollection myQueryStringCollection2)
+        private bool SendChargeRequest(NameValueCollection chargeFields)
         {
             if (Login == null || TransKey == null)
             { errorMsg = "Call SetGateway info."; Success = false; return false; }
@@ -331,7 +331,7 @@ namespace AlbeDex
             if (NSCreditCardSettings.WebProxy.Trim() != "")
                 GlobalProxySelection.Select = new WebProxy(proxy, true, proxyByPass, proxyCred);
 
-            myQueryStringCollection.Add(myQueryStringCollection2);
+            myQueryStringCollection.Add(chargeFields);
             myQueryStringCollection.Add("x_login", Login);
             myQueryStringCollection.Add("x_tran_key", TransKey);
             if (TestOnly) myQueryStringCollection.Add("x_test_request", "TRUE");

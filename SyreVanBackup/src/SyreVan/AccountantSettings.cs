@@ -67,9 +67,9 @@ namespace SyreVan
 
         public static string DefaultSavePath()
         {
-            string soFar = "AccountantSettings.xml";
+            string fileName = "AccountantSettings.xml";
 
-            string path = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), soFar));
+            string path = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), fileName));
             return path;
         }
         public static bool Load( string filePath)

@@ -39,16 +39,16 @@ namespace SyreVanBackup
             bool newYear = false;
             foreach (var item in args)
             {
-                string S = item.ToLower();
-                if (S == "auto")
+                string argument = item.ToLower();
+                if (argument == "auto")
                 {
                     isauto = true;
                 }
-                else if (S == "silent")
+                else if (argument == "silent")
                 {
                     silent = true;
                 }
-                else if (S == "newyear" )
+                else if (argument == "newyear" )
                 {
                     newYear = true;
                 }

@@ -211,9 +211,9 @@ namespace SyreVanBackup
             this.RightToLeftLayout = true;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "پشتیبان گیری / بازیابی اطلاعات";
-            this.Load += new System.EventHandler(this.fNSProp_Load);
-            this.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.fUserProp_KeyPress);
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.fNSProp_FormClosing);
+            this.Load += new System.EventHandler(this.fBackup_Load);
+            this.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.fBackup_KeyPress);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.fBackup_FormClosing);
             this.ResumeLayout(false);
             this.PerformLayout();
 

@@ -40,13 +40,13 @@ namespace SyreVanBackup
             construct();
 
             // building combobox items
-            var currIntance = SyreVan.clInstances.Instance.CommandLineOrDefaultInstance;
+            var currInstance = SyreVan.clInstances.Instance.CommandLineOrDefaultInstance;
             var index = 0;
             foreach (var inst in SyreVan.clInstances.Instance.Instances)
             {
                 // Matching is by reference. If no instance is the same object, the first item is
                 // selected.
-                if ((object)inst == (object)currIntance)
+                if ((object)inst == (object)currInstance)
                     index = this.cInstance.Items.Count;
                 this.cInstance.Items.Add(inst.Name);
             }
@@ -74,7 +74,7 @@ namespace SyreVanBackup
             cRestorePath.RightToLeft = RightToLeft.No;
         }
 
-        private void fNSProp_Load(object sender, EventArgs e)
+        private void fBackup_Load(object sender, EventArgs e)
         {
             fillForm();
             // A non-silent automatic run starts once the paths are filled.
@@ -84,7 +84,7 @@ namespace SyreVanBackup
             }
         }
 
-        private void fNSProp_FormClosing(object sender, FormClosingEventArgs e)
+        private void fBackup_FormClosing(object sender, FormClosingEventArgs e)
         {
             if (cRemember.Checked)
             {
@@ -105,7 +105,7 @@ namespace SyreVanBackup
         }
 
 
-        private void fUserProp_KeyPress(object sender, KeyPressEventArgs e)
+        private void fBackup_KeyPress(object sender, KeyPressEventArgs e)
         {
             // KeyPreview lets Enter move focus between fields while still clicking buttons.
             if (e.KeyChar == '\r' && !(this.ActiveControl is Button))

@@ -139,8 +139,8 @@ WHERE sd.name = '" + dbname.Replace("'", "''") + @"' ")
                 }
                 query = query.TrimEnd(',');
                 query += " FOR ATTACH " ;
-                string[] stg = connectionStringMaster.Replace("  ", " ").Split('=',';');
-                string serverName = stg[Array.FindIndex(stg, c => c.ToLower().Trim() == "data source" || c.ToLower().Trim() == "server") + 1];
+                string[] connectionParts = connectionStringMaster.Replace("  ", " ").Split('=',';');
+                string serverName = connectionParts[Array.FindIndex(connectionParts, c => c.ToLower().Trim() == "data source" || c.ToLower().Trim() == "server") + 1];
 
                 if (NSCCommon.RunSqlNonQuery("Data Source="+ serverName + "; Initial Catalog=master;Trusted_Connection=True;", string.Format(query, newDbName.Replace("]", "]]"))) == -10)
                 {
@@ -149,12 +149,12 @@ WHERE sd.name = '" + dbname.Replace("'", "''") + @"' ")
                 }
 
                 Application.DoEvents();
-                string[] str = Environment.GetCommandLineArgs();
-                string up = Array.Find(str,a=>a.StartsWith("UserId="));
+                string[] args = Environment.GetCommandLineArgs();
+                string userIdArgument = Array.Find(args,a=>a.StartsWith("UserId="));
                 string res2;
 
                 NSCCommon.RunCMD(Application.ExecutablePath.ToLower().Replace("backup.exe", "accountant.exe"),
-                    "instanceid=" + instance.Id + " CloseYear=" + (instance.Id * 13 + 7) + " DBName=" + newDbName + " "+ up,
+                    "instanceid=" + instance.Id + " CloseYear=" + (instance.Id * 13 + 7) + " DBName=" + newDbName + " "+ userIdArgument,
                     true, "", ProcessWindowStyle.Normal, out res2);
 
             }
