@@ -62,7 +62,7 @@ namespace AlbeDex
 
         public static SqlConnection OpenSQLConnection(string connectionString)
         {
-            return OpenSQLConnection(connectionString, OpenConnectionDefaultRetryTimes); ;
+            return OpenSQLConnection(connectionString, OpenConnectionDefaultRetryTimes);
         }
 
         public static SqlConnection OpenSQLConnection(string connectionString, int retryTimes)

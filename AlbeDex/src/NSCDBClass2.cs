@@ -513,7 +513,6 @@ namespace AlbeDex
             inte.nonBlobFields = "";
             inte.blobFields = "";
             
-            tableFieldsLocal = new Hashtable();
             DataTable Schema_Table = dr.GetSchemaTable();
             int nonblobcounter = 0;
             Hashtable tableFieldsLocal2 = new Hashtable();
@@ -612,8 +611,6 @@ namespace AlbeDex
                 Transaction = trans;
             if (this.ErrorHandler != errorHandler)
                 this.ErrorHandler = errorHandler;
-            if (this.MessageHandler != MessageHandler)
-                this.MessageHandler = MessageHandler;
         }
         #region Errors
 

@@ -46,7 +46,7 @@ namespace SyreVanBackup
             {
                 // Matching is by reference. If no instance is the same object, the first item is
                 // selected.
-                if ((object)inst == (object)currInstance)
+                if (inst == currInstance)
                     index = this.cInstance.Items.Count;
                 this.cInstance.Items.Add(inst.Name);
             }

@@ -36,7 +36,6 @@ namespace SyreVanBackup
             {
                 Application.DoEvents();
                 string basestring = instance.ConnStr.Replace(" ","").ToLower() + ";";
-                string basestringWithPass = instance.ConnStr;
                 if (basestring.Contains("database="))
                 {
                     dbname = basestring.Substring(
@@ -52,9 +51,7 @@ namespace SyreVanBackup
 
                 newDbName = dbname + "_" + DateTime.Now.ToString("yyyy_MM_dd_HH_mm");
 
-                string connectionString = (instance.ConnStr).ToLower().Replace(dbname.ToLower(), newDbName).Replace("%%%%%", AccountantSettings.DBPassword);
-                string connectionStringNoPass = basestringWithPass.Replace("%%%%%", AccountantSettings.DBPassword);
-                string connectionStringMaster = (instance.ConnStr).ToLower().Replace(dbname.ToLower(), "master").Replace("%%%%%", AccountantSettings.DBPassword);
+                string connectionStringMaster = instance.ConnStr.ToLower().Replace(dbname.ToLower(), "master").Replace("%%%%%", AccountantSettings.DBPassword);
                 Application.DoEvents();
                 string res;
                 if (!AlbeDex.NSCCommon.CanOpenSQLConnection(connectionStringMaster, 1, out res))
@@ -87,7 +84,6 @@ WHERE sd.name = '" + dbname.Replace("'", "''") + @"' ")
                                 return;
                             }
 
-                            string fileName = Path.GetFileNameWithoutExtension(row[0].ToString());
                             string filePath = row[0].ToString();
 
                             string newPath = Path.Combine(Path.GetDirectoryName(filePath), newDbName + Path.GetExtension(filePath));
