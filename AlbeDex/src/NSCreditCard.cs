@@ -12,9 +12,9 @@ namespace AlbeDex
 {
     public class NSCreditCard : NSCDBClass2
     {
-        public static void Initialize(string connectionString, string dbName, string idField)
+        public static void Initialize(string connectionString, string tableName, string idField)
         {
-            Initialize(typeof(NSCreditCard), connectionString, dbName, idField);
+            Initialize(typeof(NSCreditCard), connectionString, tableName, idField);
         }
 
         #region Fields
