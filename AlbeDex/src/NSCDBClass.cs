@@ -344,7 +344,6 @@ namespace AlbeDex
 			try {
 				conn = NSCCommon.OpenSQLConnection(ConnectionString);
 				cmd = new SqlCommand( "select top 0 * from " + TableName, conn);
-				dr=null;
 				dr=cmd.ExecuteReader(CommandBehavior.SingleRow);
 				getFields(dr);
 			} catch (Exception) {
@@ -403,9 +402,7 @@ namespace AlbeDex
 		protected virtual bool CommonDelete(string SqlCondition) {
 			bool ret=false;
 
-			SqlConnection conn=new SqlConnection(); 
-   
-			conn = NSCCommon.OpenSQLConnection(ConnectionString);
+			SqlConnection conn=NSCCommon.OpenSQLConnection(ConnectionString);
     
 			if (conn==null) ret=false; 
     

@@ -472,8 +472,6 @@ namespace AlbeDex
                 conn = NSCCommon.OpenSQLConnection(inte.connectionString);
                 cmd = new SqlCommand("select top 0 * from " + inte.tableName, conn);
                 cmd.CommandTimeout = TIMEOUT;
-                dr = null;
-
                 dr = cmd.ExecuteReader(CommandBehavior.SingleRow);
 
                 getFields(dr, inte);
@@ -1731,8 +1729,6 @@ namespace AlbeDex
             bool multi = conn != null;
             if (conn == null)
             {
-                conn = new SqlConnection();
-
                 conn = NSCCommon.OpenSQLConnection(internals[type].connectionString);
             }
             if (conn == null)

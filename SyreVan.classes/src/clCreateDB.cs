@@ -26,7 +26,6 @@ namespace SyreVan.classes
 		public static void restartSqlServer(bool showErrorMessage)
 		{
 			ServiceController[] services = ServiceController.GetServices();
-			int stopNum = 0; 
 			foreach (ServiceController service in services)
 			{
 				if (service.Status == ServiceControllerStatus.Running)
@@ -39,7 +38,6 @@ namespace SyreVan.classes
 							service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMinutes(1));
 							service.Start();
 							service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMinutes(1));
-							stopNum += 1;
 						}
 						catch(Exception e)
 						{

@@ -22,14 +22,14 @@ namespace AlbeDex.Templates
         {
             // The table and key column must match the database schema; a rename in the database
             // needs a change here.
-            get { return "dbuserstest2"; ; }
+            get { return "dbuserstest2"; }
         }
         #endregion
         protected override string idField
         {
             get
             {
-                return "personid"; ;
+                return "personid";
             }
         }
 
@@ -50,7 +50,7 @@ namespace AlbeDex.Templates
         /// </summary>
         public bool Load(string cond, bool multi)
         {
-            return CommonLoad(cond, multi); ;
+            return CommonLoad(cond, multi);
         }
         public bool LoadNext()
         {
